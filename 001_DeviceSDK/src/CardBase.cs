@@ -5,6 +5,12 @@ namespace DeviceSDK
     /// </summary>
 	public abstract class CardBase
 	{
+        /// <summary>
+        /// 卡类命令都使用的类码0x11；低频标签的指令码为0x04。
+        /// </summary>
+        public const byte CLA_DEV_INTERACTION = 0x11;
+        public const byte INS_ICCEVENT = 0x04;
+
         protected IDevice m_oDevice = null;
         protected byte m_nSlot = 0;
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using DeviceSDK.Protocol;
 using DeviceSDK.Miscellaneous;
 
 namespace DeviceSDK

@@ -1,6 +1,4 @@
 using System;
-using DeviceSDK.Exceptions;
-using DeviceSDK.Protocals;
 
 namespace DeviceSDK
 {
@@ -70,7 +68,7 @@ namespace DeviceSDK
             // Unlike the KT2031 methods, these methods throw DeviceException on failure instead of
             // returning false.
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 throw new DeviceException(ret.ErrorCode);
             }
@@ -91,7 +89,7 @@ namespace DeviceSDK
             cmd.Params[2] = INS_EM4206_STOP;
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 throw new DeviceException(ret.ErrorCode);
             }
@@ -113,7 +111,7 @@ namespace DeviceSDK
             cmd.Params[2] = INS_EM4206_CLEAR;
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 throw new DeviceException(ret.ErrorCode);
             }
@@ -134,7 +132,7 @@ namespace DeviceSDK
             cmd.Params[2] = INS_EM4206_GETCOUNT;
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 throw new DeviceException(ret.ErrorCode);
             }
@@ -142,7 +140,7 @@ namespace DeviceSDK
             // A success response that carries no data is treated as a device fault.
             if (ret.ParamsLen < 1)
             {
-                throw new DeviceException(Error.IFD_INVALID_RESULT_LENGTH);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
 
             // The count fits in one byte, so it never exceeds 255.
@@ -167,7 +165,7 @@ namespace DeviceSDK
             cmd.Params[3] = index;
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 throw new DeviceException(ret.ErrorCode);
             }
@@ -176,7 +174,7 @@ namespace DeviceSDK
             // extra bytes are dropped.
             if (ret.ParamsLen < 6)
             {
-                throw new DeviceException(Error.IFD_INVALID_RESULT_LENGTH);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
 
             byte[] tag = new byte[6];

@@ -42,12 +42,12 @@ namespace DeviceSDK
             // Only names starting with "USB" or "HID" are accepted, in any letter case.
             if (strPortName.ToUpper().Substring(0, 3) != "USB" 
                 && strPortName.ToUpper().Substring(0, 3) != "HID")
-                throw new DeviceException(Error.INVALID_PORT);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             int tmpVal;
             // Any text after the three-letter prefix must be an integer. Open uses it as a
             // zero-based index among matching devices, so "HID2" selects the third match.
             if (strPortName.Length != 3 && !int.TryParse(strPortName.Substring(3, strPortName.Length - 3), out tmpVal))
-                throw new DeviceException(Error.INVALID_PORT);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
 
             m_strPortName = strPortName;
             m_reportId = 0x00;
@@ -238,7 +238,7 @@ namespace DeviceSDK
         /// </summary>
         public void Clear()
         {
-            if (!IsOpen) throw new DeviceException(Error.PORT_NOT_OPEN);
+            if (!IsOpen) throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
 
             Win32SDK.HidD_FlushQueue(m_hPort);
         }
@@ -254,11 +254,11 @@ namespace DeviceSDK
         /// <param name="oPacket">数据包。</param>
         protected void SendRaw(byte[] oPacket)
         {
-            if (!IsOpen) throw new DeviceException(Error.PORT_NOT_OPEN);
+            if (!IsOpen) throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
             // The full feature report length is passed, so the buffer must hold that many bytes,
             // with the report ID in byte 0.
             if (!Win32SDK.HidD_SetFeature(m_hPort, oPacket, (uint)m_Capabilities.FeatureReportByteLength))
-                throw new DeviceException(Error.PORT_ERROR);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_SEND);
         }
 
         /// <summary>
@@ -268,12 +268,12 @@ namespace DeviceSDK
         /// <returns>返回接收到的数据。</returns>
         protected byte[] ReceiveRaw(byte nReportId)
         {
-            if (!IsOpen) throw new DeviceException(Error.PORT_NOT_OPEN);
+            if (!IsOpen) throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
             byte[] oRaws = new byte[m_Capabilities.FeatureReportByteLength];
             // Byte 0 tells the driver which feature report to return.
             oRaws[0] = nReportId;
             if (!Win32SDK.HidD_GetFeature(m_hPort, oRaws, (uint)m_Capabilities.FeatureReportByteLength))
-                throw new DeviceException(Error.PORT_ERROR);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_RECV);
             return oRaws;
         }
 
@@ -400,7 +400,7 @@ namespace DeviceSDK
             FVPacket p;
             byte[] oRaws = ReceiveRaw(ReportId);
             if (oRaws == null || oRaws.Length == 0)
-                throw new DeviceException(Error.NORESPONSE);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_RECV);
             // Byte 0 is the report ID, so parsing starts at offset 1.
             p = new DeviceSDK.FVPacket(oRaws, 1, (byte)(oRaws.Length - 1));
             return p;

@@ -121,7 +121,7 @@ namespace DeviceSDK
 
             if (_res.ParamsLen < 6)
             {
-                throw new DeviceException((int)EXCEPTION.INCORRECT_PROTOCOLLEN);
+                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             byte[] _UID = new byte[6];
             Array.Copy(_res.Params, _UID, 6);
@@ -257,7 +257,7 @@ namespace DeviceSDK
             // Counts of 1 to 8 blocks are accepted, and each block returns 4 bytes.
             if (nBlockCount == 0 || nBlockCount > 8)
             {
-                throw new DeviceException((int)EXCEPTION.BLOCK_COUNT_OVERFLOW);
+                throw new DeviceException((int)DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
             Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
@@ -280,7 +280,7 @@ namespace DeviceSDK
             // thrown.
             if (_res.ParamsLen < nBlockCount * 4)
             {
-                throw new DeviceException((int)EXCEPTION.INCORRECT_PROTOCOLLEN);
+                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(_res.Params, 0, oDataBuff, nIndex, nBlockCount * 4);
             return true;
@@ -326,7 +326,7 @@ namespace DeviceSDK
 
             if (data[0] != bytConfig)
             {
-                m_iErrorCode = (int)CardErr.Write;
+                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             return true;
@@ -370,7 +370,7 @@ namespace DeviceSDK
             }
             if (!Assistant.IsEqual(old, 0, fdx, 0, 16))
             {
-                m_iErrorCode = (int)CardErr.Write;
+                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -468,7 +468,7 @@ namespace DeviceSDK
             // The readback must equal the source bytes before the tag is configured or locked.
             if (!Assistant.IsEqual(oFDX, nIndex, data, 0, 16))
             {
-                m_iErrorCode = (int)CardErr.Write;
+                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             return ConfigFDXB(bLockConfig, bLockData);
@@ -503,7 +503,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(check, 0, fdx, 0, 16))
             {
-                m_iErrorCode = (int)CardErr.Write;
+                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

@@ -3,8 +3,6 @@ using System.Text;
 
 using System.Threading;
 
-using DeviceSDK.Exceptions;
-using DeviceSDK.Protocals;
 using DeviceSDK.Miscellaneous;
 
 namespace DeviceSDK
@@ -225,7 +223,7 @@ namespace DeviceSDK
             Array.Copy(PassWord, 0, cmd.Params, 4, 4);
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 m_iErrorCode = ret.ErrorCode;
 
@@ -274,7 +272,7 @@ namespace DeviceSDK
             cmd.Params[7] = 0x00;
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 m_iErrorCode = ret.ErrorCode;
                 
@@ -286,7 +284,7 @@ namespace DeviceSDK
             // an exception instead of returning false.
             if (ret.ParamsLen < 4)
             {
-                throw new DeviceException(Error.IFD_INVALID_RESULT_LENGTH);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // Writes 4 bytes starting at DataBuff[nIndex], so DataBuff must have room for nIndex +
             // 4 bytes.
@@ -331,7 +329,7 @@ namespace DeviceSDK
             cmd.Params[7] = 0x00;
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 m_iErrorCode = ret.ErrorCode;
                 // The out value must be assigned on every path, so on failure it is set to 0.
@@ -343,7 +341,7 @@ namespace DeviceSDK
 
             if (ret.ParamsLen < 4)
             {
-                throw new DeviceException(Error.IFD_INVALID_RESULT_LENGTH);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // Builds the value little-endian, with Params[0] as the lowest byte. For example,
             // bytes 01 02 03 04 give 0x04030201. The terms never overlap, so combining them with |
@@ -396,7 +394,7 @@ namespace DeviceSDK
             Array.Copy(DataBuff, nIndex, cmd.Params, 8, 4);
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 m_iErrorCode = ret.ErrorCode;
 
@@ -451,7 +449,7 @@ namespace DeviceSDK
             cmd.Params[11] = (byte)(val >> 24);
 
             ret = m_oDevice.ExecuteCmd(cmd);
-            if (ret.ErrorCode != Error.IFD_SUCCESS)
+            if (ret.ErrorCode != DeviceException.S_OK)
             {
                 m_iErrorCode = ret.ErrorCode;
 
@@ -511,7 +509,7 @@ namespace DeviceSDK
             // A read-back that differs from what was written is reported as ICCERR_TAG_TEST.
             if (!Assistant.IsEqual(arrReadFDXB, 0, arrFDXB, 0, 16))
             {
-                m_iErrorCode = Error.ICCERR_TAG_TEST;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -604,7 +602,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(arrReadFDXB, 0, arrFDXB, 0, 16))
             {
-                m_iErrorCode = Error.ICCERR_TAG_TEST;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

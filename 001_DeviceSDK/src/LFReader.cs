@@ -90,7 +90,7 @@ namespace DeviceSDK {
 			cmd.Params[2] = 0x00;
             cmd.Params[3] = nGain;
 			Response rsp = ExecuteCmd(cmd);
-            if (rsp.ErrorCode != ErrorCode.SUCCESS)
+            if (rsp.ErrorCode != DeviceException.S_OK)
                 throw new DeviceException( rsp.ErrorCode );
 		}
 		/// <summary>低频读头复位。</summary>
@@ -113,7 +113,7 @@ namespace DeviceSDK {
 			cmd.Params[2] = (byte)_ms;
 			cmd.Params[3] = (byte)(_ms>>8);
 			Response rsp = ExecuteCmd(cmd);
-            if( rsp.ErrorCode != ErrorCode.SUCCESS)
+            if( rsp.ErrorCode != DeviceException.S_OK)
 				throw new DeviceException( rsp.ErrorCode );
 		}
 
@@ -139,12 +139,12 @@ namespace DeviceSDK {
 			cmd.Params[0] = 0x30;
             cmd.Params[1] = nSlot;
 			Response rsp = ExecuteCmd(cmd);
-            if( rsp.ErrorCode != ErrorCode.SUCCESS)
+            if( rsp.ErrorCode != DeviceException.S_OK)
 				throw new DeviceException( rsp.ErrorCode );
 			// A successful reply must carry at least one byte; an empty payload is reported as
 			// ERR_UNKNOWN rather than returning zero.
 			if(rsp.ParamsLen < 1)
-				throw new DeviceException( ErrorCode.ERR_UNKNOWN );
+				throw new DeviceException( DeviceException.ERRCODE_PROTOCOL_RSP );
 			return rsp.Params[0];
 		}
 

@@ -68,13 +68,13 @@ namespace DeviceSDK
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
 			// Device errors are stored in m_iErrorCode and reported as null, while a short
 			// successful reply throws; callers must handle both.
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
 			}
 			if(rsp.ParamsLen < 8)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			byte[] oTmpUID = new byte[8];
 			Array.Copy(rsp.Params, oTmpUID, 8);
 			return oTmpUID;
@@ -97,7 +97,7 @@ namespace DeviceSDK
 			// nIndex+4 must not exceed the buffer length or Array.Copy throws.
 			Array.Copy(oPwdBuff,nIndex,cmd.Params,8,4);
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
@@ -139,7 +139,7 @@ namespace DeviceSDK
 			Array.Copy(oDataBuff,nIndex,cmd.Params,8,oDataBuff.Length-nIndex>4 ? 4 : oDataBuff.Length-nIndex);
 
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return false;
@@ -173,7 +173,7 @@ namespace DeviceSDK
 			Array.Copy(oDataBuff,nDataIndex,cmd.Params,8,oDataBuff.Length-nDataIndex>4 ? 4 : oDataBuff.Length-nDataIndex);
 			Array.Copy(oPwdBuff,nPwdIndex,cmd.Params,12,oPwdBuff.Length-nPwdIndex>4 ? 4 : oPwdBuff.Length-nPwdIndex);
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return false;
@@ -195,7 +195,7 @@ namespace DeviceSDK
 			// bytes; the destination must have room from nIndex onward.
 			if(nBlockCount == 0 || nBlockCount > 4)
 			{
-				throw new DeviceException(ErrorCode.ERR_INVALID_PARAM);	
+				throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);	
 			}
 
 			Command cmd = new Command(CLA_DEV_INTERACTION, CardBase.INS_ICCEVENT, 8);
@@ -206,13 +206,13 @@ namespace DeviceSDK
 			cmd.Params[4] = nBlock;
 			cmd.Params[5] = nBlockCount;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return false;
 			}
 			if(rsp.ParamsLen < nBlockCount*4)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			Array.Copy(rsp.Params,0,oDataBuff,nIndex,nBlockCount*4);
 
 			return true;
@@ -231,7 +231,7 @@ namespace DeviceSDK
 		{
 			if(nBlockCount == 0 || nBlockCount > 4)
 			{
-				throw new DeviceException(ErrorCode.ERR_INVALID_PARAM);	
+				throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);	
 			}
 
 			Command cmd = new Command(CLA_DEV_INTERACTION, CardBase.INS_ICCEVENT, 12);
@@ -248,13 +248,13 @@ namespace DeviceSDK
 			// zeros cleared above.
 			Array.Copy(oPwdBuff,nPwdIndex,cmd.Params,8,oPwdBuff.Length-nPwdIndex>4 ? 4 : oPwdBuff.Length-nPwdIndex);
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return false;
 			}
 			if(rsp.ParamsLen < nBlockCount*4)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			Array.Copy(rsp.Params,0,oDataBuff,nDataIndex,nBlockCount*4);
 			
 			return true;
@@ -279,13 +279,13 @@ namespace DeviceSDK
 			cmd.Params[6] = 0x00;
 			cmd.Params[7] = 0x00;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return false;
 			}
 			if(rsp.ParamsLen < 4)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			// Per the parameter doc, a locked block reads as four zero bytes and an unlocked one
 			// as four 0xFF bytes; WriteBlock depends on this encoding.
 			Array.Copy(rsp.Params,0,oStateBuff,nIndex,4);
@@ -315,13 +315,13 @@ namespace DeviceSDK
 				cmd.Params[6] = 0x00;
 
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return false;
 			}
 			if(rsp.ParamsLen < 16)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 
 			// The destination must be at least 16 bytes long; the reply is always copied to offset
 			// 0 whatever its size.

@@ -50,26 +50,26 @@ namespace DeviceSDK {
 			cmd.Params[1] = ICC_TYPE_TTF;
 			cmd.Params[2] = INS_TTF_ALL;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
 			}
 			if(rsp.Params == null)  //判断是否为空?
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			// The first reply byte selects the chip family and byte 1 is skipped; the ID payload
 			// starts at offset 2 for all four types.
 			if(rsp.Params[0]==0x41)	
 			{ //FDXM类
 				if(rsp.ParamsLen < 13)
-					throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+					throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 				return FDXM.ParseFDXM(rsp.Params, 2);
 			}
 			else if(rsp.Params[0]==0x40)
 			{ //ISO11784/5兼容动物芯片
 				// 13 bytes means the two header bytes, an 8-byte AID and a 3-byte trailer.
 				if(rsp.ParamsLen < 13)
-					throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+					throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 				ISO11784 ret = new ISO11784();
 				ret.AID = BitConverter.ToUInt64(rsp.Params, 2);
 				ret.Trailer[0] = rsp.Params[10];
@@ -80,19 +80,19 @@ namespace DeviceSDK {
 			else if(rsp.Params[0]==0x20)
 			{ //BroadCast 64
 				if(rsp.ParamsLen < 7)
-					throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+					throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 				return new ID64(rsp.Params,2);
 			}
 			else if(rsp.Params[0]==0x04)
 			{ //PHILIPS 存储卡
 				if(rsp.ParamsLen < 7)
-					throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+					throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
                 // The Philips type is returned as a 10-character hex string built from bytes 2 to
                 // 6, not as a typed object, so callers must check the runtime type of the result.
                 return rsp.Params[2].ToString("X2") + rsp.Params[3].ToString("X2") + rsp.Params[4].ToString("X2") + rsp.Params[5].ToString("X2") + rsp.Params[6].ToString("X2");
             }
             else
-                throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
         }
 
 		/// <summary>
@@ -116,13 +116,13 @@ namespace DeviceSDK {
 			cmd.Params[1] = ICC_TYPE_TTF;
 			cmd.Params[2] = INS_TTF_MC2K64;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
 			}
 			if(rsp.ParamsLen < 5)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			return new ID64(rsp.Params, 0);
 		}
 
@@ -147,7 +147,7 @@ namespace DeviceSDK {
 			cmd.Params[1] = ICC_TYPE_TTF;
 			cmd.Params[2] = INS_TTF_BC4K128;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
@@ -155,7 +155,7 @@ namespace DeviceSDK {
 			// Unlike ReadTTF and ReadHDX, this reply has no 2-byte header: the AID is at offset 0
 			// and the trailer at bytes 8 to 10.
 			if(rsp.ParamsLen < 11)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			ISO11784 oISO = new ISO11784();
 			oISO.AID = BitConverter.ToUInt64(rsp.Params, 0);
 			oISO.Trailer[0] = rsp.Params[8];
@@ -185,13 +185,13 @@ namespace DeviceSDK {
 			cmd.Params[1] = ICC_TYPE_TTF;
 			cmd.Params[2] = INS_TTF_HDX;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
 			}
 			if(rsp.ParamsLen < 13)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             ISO11784 oISO = new ISO11784();
             oISO.AID = BitConverter.ToUInt64(rsp.Params, 2);
             oISO.Trailer[0] = rsp.Params[10];
@@ -223,15 +223,15 @@ namespace DeviceSDK {
 			cmd.Params[1] = ICC_TYPE_TTF;
 			cmd.Params[2] = INS_TTF_MC4K128;
 			Response rsp = m_oDevice.ExecuteCmd(cmd);
-			if( rsp.ErrorCode != ErrorCode.SUCCESS)
+			if( rsp.ErrorCode != DeviceException.S_OK)
 			{
 				m_iErrorCode = rsp.ErrorCode;
 				return null;
 			}
 			if(rsp.Params == null)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			if(rsp.ParamsLen < 11)
-				throw new DeviceException(ErrorCode.ERR_UNKNOWN);
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 			// When byte 8 of the reply is 2 or more, the method returns null without parsing, the
 			// same result a device error gives, but m_iErrorCode is left unchanged.
 			if(rsp.Params[8]>=2)

@@ -18,7 +18,7 @@ namespace IxviNo
 		public object[] ToRow(int i)
 		{
 			// Order must match the grid columns; the leading true fills the checkbox column, so
-			// data starts at column 1 and lines up with the indexes in ToSort.
+			// ToSort shifts the clicked column index by one.
 			List<object> objects = new List<object>() { true, Id, Entity.ShortId, Entity.Pid, Entity.Eid,
 				Entity.StyleName, Entity.ShedName, Entity.PastureName,
                 AlarmStr, Entity.MappingId, StateStr, Entity.Notes};
@@ -31,7 +31,7 @@ namespace IxviNo
 		/// </summary>
 		public object ToSort(int i)
 		{
-			switch (i)
+			switch (i - 1)
 			{
 				case 1:
 					return Entity.ShortId;

@@ -206,8 +206,9 @@ namespace IxviNo
 
 
 		/// <summary>
-		/// Writes an .xls file with one header cell per grid column, then one row per item,
-		/// starting at row 1. Any existing file at path is overwritten.
+		/// Writes an .xls file with one header cell per grid column after the row-number column
+		/// (each item's Export starts at cell 0), then one row per item, starting at row 1. Any
+		/// existing file at path is overwritten.
 		/// </summary>
 		public static void Export<T>(DataGridView view, string path, List<T> datas) where T : IViewEntity
 		{
@@ -215,12 +216,12 @@ namespace IxviNo
 			var sheet = workbook.CreateSheet("Sheet1");
 			var row = sheet.CreateRow(0);
 			NPOI.SS.UserModel.ICell cell;
-			for (int i = 0; i < view.Columns.Count; i++)
+			for (int i = 1; i < view.Columns.Count; i++)
 			{
-				cell = row.CreateCell(i);
+				cell = row.CreateCell(i - 1);
 				cell.SetCellType(NPOI.SS.UserModel.CellType.String);
 				cell.SetCellValue(view.Columns[i].HeaderText);
-				sheet.SetColumnWidth(i, 5000d);
+				sheet.SetColumnWidth(i - 1, 5000d);
 			}
 			for (int i = 0; i < datas.Count; i++)
 			{

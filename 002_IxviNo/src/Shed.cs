@@ -1,4 +1,4 @@
-using DeviceSDK2;
+using DeviceSDK;
 using Newtonsoft.Json.Linq;
 using NHibernate;
 using NHibernate.Mapping.Attributes;
