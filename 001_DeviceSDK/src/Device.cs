@@ -291,7 +291,11 @@ namespace DeviceSDK
 
         public virtual UInt32 ReadIO(int nPort)
         {
-            Command oCmd = new Command(CLA_COMMON, INS_GETTIME, 0x00);
+            Command oCmd = new Command(CLA_COMMON, INS_IOREAD, 0x04);
+            oCmd.Params[0] = (byte)nPort;
+            oCmd.Params[1] = (byte)(nPort >> 8);
+            oCmd.Params[2] = (byte)(nPort >> 16);
+            oCmd.Params[3] = (byte)(nPort >> 24);
             Response oResponse = ExecuteCmd(oCmd);
             // Check error code
             if (oResponse.ErrorCode != 0)
@@ -299,24 +303,19 @@ namespace DeviceSDK
                 throw new DeviceException(oResponse.ErrorCode);
             }
             // If parameters Length is error, then throw exception
-            if (oResponse.ParamsLen < 6)
+            if (oResponse.ParamsLen < 4)
             {
                 throw new DeviceException(0x0211);
             }
-            if (oResponse.ParamsLen < 4)
-            {
-                // This sum assembles a little-endian 32-bit value from Params[0..3]; for example,
-                // bytes 78 56 34 12 give 0x12345678.
-                UInt32 nValue = oResponse.Params[0] + (UInt32)oResponse.Params[1] * 0x100 + (UInt32)oResponse.Params[2] * 0x10000 + (UInt32)oResponse.Params[3] * 0x1000000;
-                return nValue;
-            }
-
-			return 0x00;
+            // This sum assembles a little-endian 32-bit value from Params[0..3]; for example,
+            // bytes 78 56 34 12 give 0x12345678.
+            UInt32 nValue = oResponse.Params[0] + (UInt32)oResponse.Params[1] * 0x100 + (UInt32)oResponse.Params[2] * 0x10000 + (UInt32)oResponse.Params[3] * 0x1000000;
+            return nValue;
         }
 
         public virtual void WriteIO(UInt32 nPort, UInt32 nValue)
         {
-            Command oCmd = new Command(CLA_COMMON, INS_DEVICEWRITE, 0x08);
+            Command oCmd = new Command(CLA_COMMON, INS_IOWRITE, 0x08);
 
             oCmd.Params[0] = (byte)nPort;
             oCmd.Params[1] = (byte)(nPort >> 8);

@@ -194,7 +194,9 @@ namespace DeviceSDK
                 }
                 else
                 {
-                    Array.Copy(oCmd.Params, nPos, oPacket.Params, 0, oPacket.PacketSize);
+                    // The stream is the 4 header bytes followed by Params, so this slice starts at
+                    // nPos - 4 in Params.
+                    Array.Copy(oCmd.Params, nPos - 4, oPacket.Params, 0, oPacket.ParamsLen);
                 }
             }
 

@@ -232,9 +232,7 @@ namespace DeviceSDK
             _cmd.Params[4] = 0x00;
             _cmd.Params[5] = MFC;
             _cmd.Params[6] = _cmd.Params[7] = _cmd.Params[8] = _cmd.Params[9] = _cmd.Params[10] = _cmd.Params[11] = 0x00;
-            // Only 3 password bytes are copied, though the frame reserves 4. Params[15] keeps its
-            // initial value, and oPwd needs at least 3 bytes.
-            Array.Copy(oPwd, 0, _cmd.Params, 12, 3);
+            Array.Copy(oPwd, 0, _cmd.Params, 12, 4);
 
             Response _res = m_oDevice.ExecuteCmd(_cmd);
 

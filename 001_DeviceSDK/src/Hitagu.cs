@@ -277,11 +277,11 @@ namespace DeviceSDK
         }
 
         /// <summary>
-        /// This overload always returns null and sends nothing to the reader.
+        /// Reads the UID of the tag in the field, as ReadUIDInReady does.
         /// </summary>
         public byte[] ReadUID()
         {
-            return null;
+            return ReadUIDInReady();
         }
 
         /// <summary>

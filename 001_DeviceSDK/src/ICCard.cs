@@ -93,7 +93,6 @@ namespace DeviceSDK
             base(oDevice,nSlot)
         {
             m_oDevice = oDevice;
-            m_nSlot = 0x00;
         }
 
         #endregion

@@ -382,7 +382,7 @@ namespace DeviceSDK
             cmd = new Command(0x11, 0x04, 12);
             cmd.Params[0] = nSlot;
             cmd.Params[1] = ICC_TYPE_KT2031;
-            cmd.Params[2] = INS_KT2031_PROTECT;
+            cmd.Params[2] = INS_KT2031_WRITE;
             cmd.Params[3] = _encoder;
 
             cmd.Params[4] = nPage;
@@ -549,6 +549,28 @@ namespace DeviceSDK
         /// <returns></returns>
         protected bool WriteConfig(byte nSlot, uint fdxConfig, bool bLockConfig, bool bLockData)
         {
+            uint val;
+            if (!ReadPage(nSlot, 0x04, out val))
+            {
+                return false;
+            }
+
+            // The login flags are kept from the tag's current value, and the page is written and
+            // verified only when it differs.
+            fdxConfig |= (val & (KT2031_CONFIG_READLOGIN | KT2031_CONFIG_WRITELOGIN));
+            if (fdxConfig != val)
+            {
+                if (!WritePage(nSlot, 0x04, fdxConfig) || !ReadPage(nSlot, 0x04, out val))
+                {
+                    return false;
+                }
+
+                if (val != fdxConfig)
+                {
+                    m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
+                    return false;
+                }
+            }
             return true;
         }
 

@@ -362,7 +362,7 @@ namespace DeviceSDK
             int nCount = oRsp.Params[0]
                         +oRsp.Params[1]*256
                         +oRsp.Params[2]*256*256
-                        +oRsp.Params[3]*256*256;
+                        +oRsp.Params[3]*256*256*256;
             return nCount;
         }
         /// <summary>
@@ -546,7 +546,7 @@ namespace DeviceSDK
             }
             return oRsp.Params[0]+oRsp.Params[1]*256
              +oRsp.Params[2]*256*256
-             +oRsp.Params[3]*256*256;
+             +oRsp.Params[3]*256*256*256;
         }
         public int EndTasks()
         {
@@ -563,7 +563,7 @@ namespace DeviceSDK
             }
             return oRsp.Params[0]+oRsp.Params[1]*256
              +oRsp.Params[2]*256*256
-             +oRsp.Params[3]*256*256;
+             +oRsp.Params[3]*256*256*256;
         }
 
         public int GetWarningCount()
@@ -719,7 +719,12 @@ namespace DeviceSDK
             {
                 throw new DeviceException(oRsp.ErrorCode);
             }
-            return null;            
+            // Same layout as AddMappingTag: record type, mapping-ID length, mapping ID, tag-ID
+            // length, tag ID. The result is the tag ID then the mapping ID.
+            int nMappingLen = oRsp.Params[1];
+            string strMappingId = Encoding.ASCII.GetString(oRsp.Params,2,nMappingLen);
+            string strId = Encoding.ASCII.GetString(oRsp.Params,3+nMappingLen,oRsp.Params[2+nMappingLen]);
+            return new string[]{strId,strMappingId};
         }
 
     }

@@ -604,11 +604,11 @@ namespace DeviceSDK
 		/// <returns>能否作为唯一标识。</returns>
 		public bool ConfirmReadUid(byte[] oUID)
 		{
-			// The assignment replaces only the local reference, so the caller's array is never
-			// filled; only the boolean result reaches the caller.
-			oUID = ReadUID();
-			if (oUID == null)
+			byte[] oRead = ReadUID();
+			if (oRead == null)
 				return false;
+			// The UID is copied into the caller's array, which needs room for 8 bytes.
+			Array.Copy(oRead, oUID, 8);
 			byte[] oData = new byte[8];
 			// Blocks 28 and 29 hold 8 bytes, which are compared byte for byte with the UID from
 			// the reader.
@@ -629,9 +629,10 @@ namespace DeviceSDK
 		/// <returns>能否作为唯一标识。</returns>
 		public bool ConfirmReadUid(byte[] oUID,byte[] oPwdBuf, int nIndex)
 		{
-			oUID = ReadUID();
-			if (oUID == null)
+			byte[] oRead = ReadUID();
+			if (oRead == null)
 				return false;
+			Array.Copy(oRead, oUID, 8);
 			byte[] oData = new byte[8];
 			if(!ReadBlocks(28, 2, oData, 0,oPwdBuf ,nIndex))
 				return false;

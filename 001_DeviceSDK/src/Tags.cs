@@ -150,7 +150,7 @@ namespace DeviceSDK
         public void Reverse()
         {
             for (int i = 0; i < 5; i++)
-                Miscellaneous.Assistant.ReverseBits(m_ID[i]);
+                m_ID[i] = Miscellaneous.Assistant.ReverseBits(m_ID[i]);
         }
 
         #endregion

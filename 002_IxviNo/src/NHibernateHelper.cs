@@ -38,7 +38,7 @@ namespace IxviNo
                     if (Convert.ToInt32(command.ExecuteScalar()) > 0)
                         return;
                     command.Parameters.Clear();
-                    command.CommandText = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "config/schema.sql");
+                    command.CommandText = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config", "schema.sql"));
                     command.ExecuteNonQuery();
                 }
             }

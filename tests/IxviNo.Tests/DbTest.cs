@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace IxviNo.Tests
+{
+    /// <summary>
+    /// Each test gets a new SQLite file made from the shipped schema through DBService.Init, as
+    /// the program does at start. Tests that press a window's buttons answer the message boxes
+    /// those buttons open and read their texts.
+    /// </summary>
+    [Collection("database")]
+    public abstract class DbTest : IDisposable
+    {
+        private readonly string path = Path.Combine(Path.GetTempPath(), "ixvino-test-" + Guid.NewGuid().ToString("N") + ".db");
+
+        protected DbTest()
+        {
+            AppOptions.ConnStr = "Data Source=" + path;
+            DBService.Init();
+        }
+
+        public void Dispose()
+        {
+            DBService.DBSessionFactory.Dispose();
+            File.Delete(path);
+        }
+
+        /// <summary>
+        /// Calls a window's private handler; every message box it opens is closed with answer and
+        /// its text returned.
+        /// </summary>
+        protected static List<string> Click(object form, string handler, DialogResult answer = DialogResult.OK)
+        {
+            var shown = new List<string>();
+            EventHandler idle = (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    var text = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (text == null) continue;
+                    shown.Add((string)text.GetValue(open));
+                    open.DialogResult = answer;
+                }
+            };
+            Application.Idle += idle;
+            try
+            {
+                form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            finally
+            {
+                Application.Idle -= idle;
+            }
+            return shown;
+        }
+
+        protected static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+    }
+}
