@@ -24,7 +24,7 @@ namespace IxviNo.Tests
             DBService.Init();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             DBService.DBSessionFactory.Dispose();
             File.Delete(path);
