@@ -20,6 +20,15 @@ namespace IxviNo.Tests
 
         protected DbTest()
         {
+            // The program reads BaseDirectory + "config/…"; the test runner's BaseDirectory has no
+            // trailing separator, so the shipped files are also put where that path points.
+            string config = AppDomain.CurrentDomain.BaseDirectory + "config";
+            if (!Directory.Exists(config))
+            {
+                Directory.CreateDirectory(config);
+                foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config")))
+                    File.Copy(file, Path.Combine(config, Path.GetFileName(file)));
+            }
             AppOptions.ConnStr = "Data Source=" + path;
             DBService.Init();
         }

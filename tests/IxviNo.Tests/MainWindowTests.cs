@@ -1,0 +1,73 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NPOI.HSSF.UserModel;
+using Xunit;
+
+namespace IxviNo.Tests
+{
+    public class MainWindowTests : DbTest
+    {
+        private static HSSFWorkbook Read(string path)
+        {
+            using (var fs = File.OpenRead(path))
+                return new HSSFWorkbook(fs);
+        }
+
+        [Fact]
+        public void RecordExportHeadersLineUpWithRows()
+        {
+            DBService.SaveOne(new AnimalEntity { ShortId = "1001", Pid = "P1", CreateTime = "2026-01-01T00:00:00Z" });
+            DBService.SaveOne(new RecordEntity { AnimalId = DBService.FindAll<AnimalEntity>()[0].Id, Pid = "P1", RecordTime = "2026-12-14T08:00:00Z", Temperature = 31180 });
+            string path = Path.GetTempFileName();
+            using (var form = new FormMain())
+            {
+                var datas = DBService.FindAll<ViewRecordEntity>().Select(r => new ViewRecordInfo { Id = 1, Entity = r }).ToList();
+                Assistant.Export(Field<DataGridView>(form, "ViewRecords"), path, datas);
+            }
+            var sheet = Read(path).GetSheetAt(0);
+            File.Delete(path);
+            Assert.Equal("可视耳号", sheet.GetRow(0).GetCell(0).StringCellValue);
+            Assert.Equal("1001", sheet.GetRow(1).GetCell(0).StringCellValue);
+            Assert.Equal("无源标签编号", sheet.GetRow(0).GetCell(1).StringCellValue);
+            Assert.Equal("P1", sheet.GetRow(1).GetCell(1).StringCellValue);
+            Assert.Equal("温度(℃)", sheet.GetRow(0).GetCell(7).StringCellValue);
+            Assert.Equal(38.65, sheet.GetRow(1).GetCell(7).NumericCellValue, 6);
+            Assert.Equal(11, sheet.GetRow(0).LastCellNum);
+        }
+
+        [Fact]
+        public void AnimalExportHeadersLineUpWithRows()
+        {
+            DBService.SaveOne(new AnimalEntity { ShortId = "1001", Pid = "P1", Eid = "E1", Flag = "红", Male = 1, CreateTime = "2026-01-01T00:00:00Z" });
+            var workbook = new HSSFWorkbook();
+            var sheet = workbook.CreateSheet("Sheet1");
+            using (var form = new FormMain())
+            {
+                Animal2.Export(Field<DataGridView>(form, "ViewAnimals"), sheet);
+            }
+            new Animal2 { Id = 1, Entity = DBService.FindAll<ViewAnimalEntity2>().Single() }.Export(sheet.CreateRow(1));
+            var header = sheet.GetRow(0);
+            var row = sheet.GetRow(1);
+            Assert.Equal(new[] { "可视耳号", "无源标签编号", "有源标签编号", "性别", "辅助标记" }, new[] { 0, 2, 3, 4, 9 }.Select(i => header.GetCell(i).StringCellValue));
+            Assert.Equal(new[] { "1001", "P1", "E1", "公", "红" }, new[] { 0, 2, 3, 4, 9 }.Select(i => row.GetCell(i).StringCellValue));
+        }
+
+        [Fact]
+        public void DeviceTabIsClonedFromTheTemplate()
+        {
+            using (var form = new FormMain())
+            {
+                var template = Field<TabPage>(form, "TabDeviceTemplate");
+                var page = Assistant.CloneTabPage("PDA1", "PDA1", "TabDevicePDA1", template);
+                var grid = (DataGridView)page.Controls["ViewBindingPDA1"];
+                Assert.Equal(9, grid.Columns.Count);
+                Assert.Equal("同步状态", grid.Columns[7].HeaderText);
+                Assert.Equal("ViewBindingColumn7_Copy", grid.Columns[7].Name);
+                Assert.NotNull(page.Controls["StripDeviceTaskPDA1"]);
+                Assert.Equal(3, ((DataGridView)page.Controls["ViewDeviceTaskPDA1"]).Columns.Count);
+                Assert.Equal("设备-PDA1     ", page.Text);
+            }
+        }
+    }
+}
