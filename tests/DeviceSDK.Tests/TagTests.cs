@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using DeviceSDK;
+using DeviceSDK.Miscellaneous;
+using Xunit;
+
+namespace DeviceSDK.Tests
+{
+    public class TagTests
+    {
+        [Fact]
+        public void Iso11784FieldsTextAndFdxbFrameRoundTrip()
+        {
+            var aid = ISO11784.ParseAID("156123456789012");
+            Assert.Equal(156, aid.Country);
+            Assert.Equal(123456789012, aid.National);
+            Assert.True(aid.AnimalTag);
+            Assert.Equal("156-123-456-789-012", aid.ToString("{0}-{1:d3}-{2:d3}-{3:d3}-{4:d3}"));
+            aid.Trailer[0] = 0x80;
+            aid.Trailer[1] = 0x75;
+
+            var bits = aid.CreateFDXB();
+            Assert.Equal(128, bits.Length);
+            // The frame can start anywhere in a repeating stream.
+            var shifted = new System.Collections.BitArray(Enumerable.Range(0, 128).Select(i => bits[(i + 37) % 128]).ToArray());
+            var back = ISO11784.ParseFDXB(shifted);
+            Assert.Equal(aid.AID, back.AID);
+            Assert.Equal(aid.Trailer, back.Trailer);
+            bits[20] = !bits[20];
+            Assert.Null(ISO11784.ParseFDXB(bits));
+
+            var fdxb = new FDXB(aid);
+            Assert.Equal("156123456789012", fdxb.Id);
+            Assert.Equal(aid.AID, new FDXB { TagBytes = aid.TagBytes }.AID);
+        }
+
+        [Fact]
+        public void HdxFrameHoldsTheAidAfterItsHeader()
+        {
+            var hdx = new HDX(156, 123456789012);
+            byte[] frame = Assistant.ToBytes(hdx.CreateHDX(), 0, 16, true);
+            Assert.Equal(0x7E, frame[2]);
+            Assert.Equal(BitConverter.GetBytes(hdx.AID), frame.Skip(3).Take(8));
+            int crc = Assistant.GetCrc16L(frame, 3, 8);
+            Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8), (byte)0x7E }, frame.Skip(11).Take(3));
+        }
+
+        [Fact]
+        public void Id64FdxFrameRoundTripAndReverse()
+        {
+            var id = new ID64(new byte[] { 0x12, 0x34, 0x56, 0x78, 0x9A }, 0);
+            var bits = id.CreateFDX();
+            Assert.Equal(64, bits.Length);
+            Assert.Equal("123456789A", ID64.ParseFDX(bits).Id);
+            bits[12] = !bits[12];
+            Assert.Null(ID64.ParseFDX(bits));
+
+            id.Reverse();
+            Assert.Equal("482C6A1E59", id.Id);
+        }
+
+        [Fact]
+        public void FdxmPlainAndEncryptedFrames()
+        {
+            var plain = new FDXM("CN", 42);
+            Assert.Equal("CN000000000042", plain.Id);
+            var parsed = FDXM.Parse(plain.CreateFDXM(0, null));
+            Assert.Equal("CN000000000042", parsed.Id);
+            Assert.Equal(new byte[] { 0, 0, 1 }, parsed.Trailer);
+
+            byte[] key = { 1, 2, 3, 4, 5, 6, 7, 8 };
+            var secret = FDXM.Parse(new FDXM("CN", 42).CreateFDXM(3, key));
+            Assert.Equal(1, secret.CodeMode);
+            Assert.Equal(new byte[] { 1, 0, 3 }, secret.Trailer);
+            using (var des = DES.Create())
+            {
+                des.Mode = CipherMode.ECB;
+                des.Padding = PaddingMode.None;
+                byte[] expected = des.CreateEncryptor(key, new byte[8]).TransformFinalBlock(plain.Data, 0, 8);
+                Assert.Equal(expected, secret.Data);
+            }
+        }
+
+        [Fact]
+        public void BarcodeAndUnknownTagsKeepTheirText()
+        {
+            Assert.Equal("6901234", new Barcode("6901234").ToString());
+            var unknown = new UnknownTag("XYZ", "abc");
+            Assert.Equal(("XYZ", "abc"), (unknown.TagType, unknown.Id));
+        }
+    }
+}
