@@ -110,8 +110,11 @@ namespace IxviNo
             query.Add(Restrictions.Eq("DeviceId", deviceId));
             Show(Find<ToolStrip>(page, "StripBinding" + deviceId), Find<DataGridView>(page, "ViewBinding" + deviceId),
                 DBService.FindAll<ViewDeviceAnimalEntity2>(query), (i, a) => new ViewDeviceAnimal2() { Id = i, Entity = a });
+            // The device id of a task type is part of its composite key.
+            Conjunction taskQuery = Restrictions.Conjunction();
+            taskQuery.Add(Restrictions.Eq("Id.DeviceId", deviceId));
             Show(Find<ToolStrip>(page, "StripDeviceTask" + deviceId), Find<DataGridView>(page, "ViewDeviceTask" + deviceId),
-                DBService.FindAll<ViewDeviceTaskTypeEntity>(query), (i, a) => new DeviceTaskType() { Id = i, Entity = a });
+                DBService.FindAll<ViewDeviceTaskTypeEntity>(taskQuery), (i, a) => new DeviceTaskType() { Id = i, Entity = a });
         }
 
         private static T Find<T>(TabPage page, string name) where T : Control
