@@ -64,6 +64,8 @@ namespace IxviNo
                 MessageBox.Show("请选择标签类型");
                 return;
             }
+            // A checkbox being clicked is still in edit mode; its value counts only once committed.
+            ViewAnimal.EndEdit();
             var animals = ViewAnimal.Rows.Cast<DataGridViewRow>().Where(r => true.Equals(r.Cells[0].Value)).Select(r => (Animal)r.Tag).ToList();
             if (animals.Count == 0)
             {
