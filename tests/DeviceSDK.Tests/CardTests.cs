@@ -8,16 +8,16 @@ using Xunit;
 namespace DeviceSDK.Tests
 {
     /// <summary>
-    /// LF tag classes driven through a Device on the stand-in reader: the command each method
-    /// builds and what it decodes from the reply bytes.
+    /// Card classes are driven through a Device on the stand-in reader: the tests check the
+    /// command each method builds and what it decodes from the reply bytes.
     /// </summary>
-    public class CardTests
+    public abstract class CardTestBase
     {
         protected readonly StandInReader port = new StandInReader();
         protected readonly Device reader;
         protected static readonly ISO11784 Aid = new ISO11784(156, 123456789012);
 
-        public CardTests()
+        protected CardTestBase()
         {
             reader = new Device(port);
             reader.Open();
@@ -35,6 +35,10 @@ namespace DeviceSDK.Tests
         {
             return Enumerable.Range(from, count).Select(i => (byte)i).ToArray();
         }
+    }
+
+    public class CardTests : CardTestBase
+    {
 
         [Fact]
         public void TtfTagReadsEachChipFamily()
