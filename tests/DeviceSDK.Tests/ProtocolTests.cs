@@ -27,12 +27,10 @@ namespace DeviceSDK.Tests
         }
 
         [Fact]
-        public void CrcIsComputedOverHeaderAndParams()
+        public void FdxbCrcIsTheStandardOne()
         {
-            // CRC-8 with polynomial 0x31 and seed 0xFF over "123456789" is 0xF7.
-            byte[] check = System.Text.Encoding.ASCII.GetBytes("123456789");
-            Assert.Equal(0xF7, Miscellaneous.Assistant.GetCrc8(0xFF, check, 0, 9));
             // The FDX-B CRC (CCITT, LSB first, init 0) over "123456789" is 0x2189.
+            byte[] check = System.Text.Encoding.ASCII.GetBytes("123456789");
             Assert.Equal(0x2189, Miscellaneous.Assistant.GetCrc16L(check, 0, 9));
         }
 

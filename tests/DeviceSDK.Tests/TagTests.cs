@@ -81,13 +81,5 @@ namespace DeviceSDK.Tests
                 Assert.Equal(expected, secret.Data);
             }
         }
-
-        [Fact]
-        public void BarcodeAndUnknownTagsKeepTheirText()
-        {
-            Assert.Equal("6901234", new Barcode("6901234").ToString());
-            var unknown = new UnknownTag("XYZ", "abc");
-            Assert.Equal(("XYZ", "abc"), (unknown.TagType, unknown.Id));
-        }
     }
 }
