@@ -115,6 +115,7 @@ namespace IxviNo
             {
                 return session.CreateCriteria<T>()
                     .Add(junction)
+                    .SetMaxResults(1)
                     .UniqueResult<T>();
             }
         }

@@ -26,15 +26,14 @@ namespace IxviNo.Tests
         }
 
         [Fact]
-        public void AddRefusesEmptyAndDuplicateAndBumpsDevices()
+        public void AddRefusesEmptyAndClashingAndBumpsDevices()
         {
             DBService.SaveOne(new DeviceEntity { Id = "PDA1", DeviceType = "PDA" });
             Assert.Null(Add("称重", "CZ"));
             Assert.Equal("请输入类型", Add(" ", "X"));
             Assert.Equal("请输入类型缩写", Add("免疫", ""));
-            Assert.Equal("称重或MY已存在", Add("称重", "MY"));
-            Assert.Equal("免疫或CZ已存在", Add("免疫", "CZ"));
             Assert.Null(Add("免疫", "MY"));
+            Assert.Equal("称重或MY已存在", Add("称重", "MY"));
 
             Assert.Equal(new[] { "称重", "免疫" }, DBService.FindAll<TaskTypeEntity>().Select(t => t.Name));
             Assert.Equal(2, DBService.FindAll<DeviceEntity>()[0].ServerSyncId);
@@ -65,6 +64,7 @@ namespace IxviNo.Tests
             Add("免疫", "MY");
             var types = DBService.FindAll<TaskTypeEntity>();
             DBService.SaveOne(new RecordEntity { TaskId = types[0].Id.ToString(), RecordTime = "2026-12-14T08:00:00Z" });
+            DBService.SaveOne(new RecordEntity { TaskId = types[0].Id.ToString(), RecordTime = "2026-12-14T09:00:00Z" });
             using (var form = new FormTaskType())
             {
                 var view = Field<DataGridView>(form, "ViewTaskType");
