@@ -243,7 +243,7 @@ namespace DeviceSDK
                 byte[] oUID = new byte[6];
                 Array.Copy(response.Params, oUID, 6);
 
-                if (Select(oUID)) return oUID;
+                if (Select(nSlot, oUID)) return oUID;
                 else return null;
             }
         }

@@ -313,7 +313,7 @@ namespace DeviceSDK
             // The scan wraps around the end of the array, so a header that crosses the start of
             // the stream is still found. It looks for ten 0 bits followed by a 1 bit, and data
             // starts on the bit after that 1.
-            for (n = 0; n < oBits.Length + 9; n++)
+            for (n = 0; n < oBits.Length + 10; n++)
             {
                 if (oBits[n % oBits.Length])
                 {

@@ -308,8 +308,8 @@ namespace DeviceSDK
             byte[] tmpChar = new byte[13];
             int i = 0, is0 = 0, pos = -1, j;
             // This looks for exactly ten 0 bits followed by a 1. Indexing modulo the length, with
-            // 9 extra steps, finds a header that wraps past the end of the buffer.
-            for (i = 0; i < oBits.Length + 9; ++i)
+            // 10 extra steps, finds a header that wraps past the end of the buffer.
+            for (i = 0; i < oBits.Length + 10; ++i)
             {
                 if (oBits[i % oBits.Length])
                 {

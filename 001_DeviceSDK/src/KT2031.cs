@@ -550,7 +550,7 @@ namespace DeviceSDK
         protected bool WriteConfig(byte nSlot, uint fdxConfig, bool bLockConfig, bool bLockData)
         {
             uint val;
-            if (!ReadPage(nSlot, 0x04, out val))
+            if (!ReadPage(nSlot, 10, out val))
             {
                 return false;
             }
@@ -560,7 +560,7 @@ namespace DeviceSDK
             fdxConfig |= (val & (KT2031_CONFIG_READLOGIN | KT2031_CONFIG_WRITELOGIN));
             if (fdxConfig != val)
             {
-                if (!WritePage(nSlot, 0x04, fdxConfig) || !ReadPage(nSlot, 0x04, out val))
+                if (!WritePage(nSlot, 10, fdxConfig) || !ReadPage(nSlot, 10, out val))
                 {
                     return false;
                 }

@@ -600,7 +600,7 @@ namespace DeviceSDK
                 public override string GetId()
                 {
                     byte iTagSize = m_oRaws[5];
-                    return BitConverter.ToInt64(m_oRaws, 3).ToString();
+                    return BitConverter.ToInt64(m_oRaws, 6).ToString();
                 }
             }
             /// <summary>

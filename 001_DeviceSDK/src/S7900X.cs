@@ -504,9 +504,7 @@ namespace DeviceSDK
 			}
 			// Writing block 31 with bit 2 of byte 3 set (PWDFLAG) makes later reads need a
 			// password, so block 30 is read before the write while a plain read still works.
-			// oDataBuff[3] is read without nDataIndex, so the flag test assumes the data starts at
-			// index 0.
-			if(nBlock == 31 && (oDataBuff[3]&4) == 4)
+			if(nBlock == 31 && (oDataBuff[nDataIndex + 3]&4) == 4)
 			{
 				if(!StdReadBlocks(30,1,oPassword,0))
 				    return false;
@@ -517,7 +515,7 @@ namespace DeviceSDK
 				return false;
 			// After PWDFLAG is set, block 31 is read back with a protected read using the password
 			// taken from block 30, since a plain read would no longer work.
-			if(nBlock != 31 || !((oDataBuff[3]&4) == 4))
+			if(nBlock != 31 || !((oDataBuff[nDataIndex + 3]&4) == 4))
 			{
 				if(!StdReadBlocks(nBlock,1,oCardData,0))
 					return false;
@@ -570,14 +568,14 @@ namespace DeviceSDK
 
 			// Same password-flag handling as the locking overload: block 30 must be read before
 			// the write turns on password protection.
-			if(nBlock == 31 && (oDataBuff[3]&4) == 4)
+			if(nBlock == 31 && (oDataBuff[nDataIndex + 3]&4) == 4)
 			{
 				if(!StdReadBlocks(30,1,oPassword,0))
 					return false;
 			}
 			if(!StdWriteBlock(nBlock,oDataBuff,nDataIndex,false))
 				return false;
-			if(nBlock != 31 || !((oDataBuff[3]&4) == 4))
+			if(nBlock != 31 || !((oDataBuff[nDataIndex + 3]&4) == 4))
 			{
 				if(!StdReadBlocks(nBlock,1,oCardData,0))
 					return false;

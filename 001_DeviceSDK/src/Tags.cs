@@ -267,21 +267,21 @@ namespace DeviceSDK
                     }
                     pos++;
                 }
-                if (oBits[pos % 64]) dtc ^= 0x01;
+                if (oBits[pos % oBits.Length]) dtc ^= 0x01;
                 if (dtc != 0) return null;
                 pos++;
 
                 dtc = 0;
                 for (j = 0; j < 4; ++j)
                 {
-                    if (oBits[pos % 64])
+                    if (oBits[pos % oBits.Length])
                     {
                         tmpChar[k] |= (byte)(1 << (3 - j));
                         dtc ^= 0x01;
                     }
                     pos++;
                 }
-                if (oBits[pos % 64]) dtc ^= 0x01;
+                if (oBits[pos % oBits.Length]) dtc ^= 0x01;
 
                 if (dtc != 0) return null;
                 pos++;
@@ -297,7 +297,7 @@ namespace DeviceSDK
                     if ((tmpChar[(k + j * 4) / 8] & (1 << ((k + j * 4) % 8))) != 0)
                         dtc ^= 0x01;
                 }
-                if (oBits[(pos + (3 - k)) % 64]) dtc ^= 1;
+                if (oBits[(pos + (3 - k)) % oBits.Length]) dtc ^= 1;
                 if (dtc != 0) return null;
             }
 

@@ -85,6 +85,16 @@ namespace DeviceSDK.Tests
             port.Reply(0, hdx);
             Assert.True(chip.CheckHDX(Aid));
             Assert.Equal(new byte[] { 0, 0xE6, 0x02, 0, 24, 4, 0, 0 }, Sent(10));
+
+            // The password flag of block 31 is taken from the data at its index: the password in
+            // block 30 is read before the write and the read-back uses it.
+            port.Reply(0, 0, 0, 0, 0);
+            port.Reply(0, Pwd);
+            port.Reply(0);
+            port.Reply(0, 1, 2, 3, 4);
+            Assert.True(chip.WriteBlock(31, new byte[] { 9, 9, 9, 9, 1, 2, 3, 4 }, 4));
+            Assert.Equal(new byte[] { 0, 0xE6, 0x02, 0, 30, 1, 0, 0 }, Sent(12));
+            Assert.Equal(new byte[] { 0, 0xE6, 0x04, 0, 31, 1, 0, 0 }.Concat(Pwd), Sent(14));
         }
 
         [Fact]

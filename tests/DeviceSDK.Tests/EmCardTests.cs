@@ -116,7 +116,7 @@ namespace DeviceSDK.Tests
             Assert.True(tag.WritePage(2, new byte[] { 9, 8, 7, 6 }, 0));
             Assert.Equal(new byte[] { 0, 0xE3, 0x02, 0x22, 2, 0, 0, 0, 9, 8, 7, 6 }, Sent(1));
 
-            // Format: pages 6-9 and read back, then configuration page 4 keeping the login bits.
+            // Format: pages 6-9 and read back, then configuration page 10 keeping the login bits.
             byte[] image = Assistant.ToBytes(Aid.CreateFDXB(), 0, 16, true);
             WritesAndReadBack(image);
             port.Reply(0, 0, 0, 0x04, 0);
@@ -124,11 +124,16 @@ namespace DeviceSDK.Tests
             port.Reply(0, 0x8F, 0, 0x06, 0);
             Assert.True(tag.FormatFDXB(0, Aid));
             AssertPageWrites(2, 6, image, 0x22);
-            Assert.Equal(new byte[] { 0, 0xE3, 0x02, 0x22, 4, 0, 0, 0, 0x8F, 0, 0x06, 0 }, Sent(11));
+            Assert.Equal(new byte[] { 0, 0xE3, 0x02, 0x22, 10, 0, 0, 0, 0x8F, 0, 0x06, 0 }, Sent(11));
 
             port.Reply(0, 0x8F, 0, 0x02, 0);
             Assert.True(tag.ConfigFDXB(0));
             Assert.Equal(14, port.Commands.Count);
+            // The tag just configured passes the check, which reads the page that was configured.
+            for (int i = 0; i < 4; i++) port.Reply(0, image.Skip(i * 4).Take(4).ToArray());
+            port.Reply(0, 0x8F, 0, 0x02, 0);
+            Assert.True(tag.CheckFDXB(0, Aid, true));
+            Assert.Equal(Sent(13)[4], Sent(18)[4]);
             port.Reply(0, 0, 0, 0, 0);
             port.Reply(0);
             port.Reply(0, 0, 0, 0, 0);

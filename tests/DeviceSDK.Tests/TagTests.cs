@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Security.Cryptography;
 using DeviceSDK;
@@ -9,6 +10,12 @@ namespace DeviceSDK.Tests
 {
     public class TagTests
     {
+        /// <summary>The same bits read from another point of a repeating stream.</summary>
+        private static BitArray Rotate(BitArray bits, int by)
+        {
+            return new BitArray(Enumerable.Range(0, bits.Length).Select(i => bits[(i + by) % bits.Length]).ToArray());
+        }
+
         [Fact]
         public void Iso11784FieldsTextAndFdxbFrameRoundTrip()
         {
@@ -23,10 +30,11 @@ namespace DeviceSDK.Tests
             var bits = aid.CreateFDXB();
             Assert.Equal(128, bits.Length);
             // The frame can start anywhere in a repeating stream.
-            var shifted = new System.Collections.BitArray(Enumerable.Range(0, 128).Select(i => bits[(i + 37) % 128]).ToArray());
-            var back = ISO11784.ParseFDXB(shifted);
+            var back = ISO11784.ParseFDXB(Rotate(bits, 37));
             Assert.Equal(aid.AID, back.AID);
             Assert.Equal(aid.Trailer, back.Trailer);
+            // The header's 1 at bit 9, its zeros wrapping past the end.
+            Assert.Equal(aid.AID, ISO11784.ParseFDXB(Rotate(bits, 1)).AID);
             bits[20] = !bits[20];
             Assert.Null(ISO11784.ParseFDXB(bits));
 
@@ -53,6 +61,9 @@ namespace DeviceSDK.Tests
             var bits = id.CreateFDX();
             Assert.Equal(64, bits.Length);
             Assert.Equal("123456789A", ID64.ParseFDX(bits).Id);
+            // A capture longer than one frame, the frame after other bits.
+            var capture = new BitArray(new bool[16].Concat(bits.Cast<bool>()).ToArray());
+            Assert.Equal("123456789A", ID64.ParseFDX(capture).Id);
             bits[12] = !bits[12];
             Assert.Null(ID64.ParseFDX(bits));
 
@@ -68,6 +79,7 @@ namespace DeviceSDK.Tests
             var parsed = FDXM.Parse(plain.CreateFDXM(0, null));
             Assert.Equal("CN000000000042", parsed.Id);
             Assert.Equal(new byte[] { 0, 0, 1 }, parsed.Trailer);
+            Assert.Equal("CN000000000042", FDXM.Parse(Rotate(plain.CreateFDXM(0, null), 1)).Id);
 
             byte[] key = { 1, 2, 3, 4, 5, 6, 7, 8 };
             var secret = FDXM.Parse(new FDXM("CN", 42).CreateFDXM(3, key));
