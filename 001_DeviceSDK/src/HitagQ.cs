@@ -121,7 +121,7 @@ namespace DeviceSDK
 
             if (_res.ParamsLen < 6)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             byte[] _UID = new byte[6];
             Array.Copy(_res.Params, _UID, 6);
@@ -255,7 +255,7 @@ namespace DeviceSDK
             // Counts of 1 to 8 blocks are accepted, and each block returns 4 bytes.
             if (nBlockCount == 0 || nBlockCount > 8)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_FUNCTION_PARAM);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
             Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
@@ -278,7 +278,7 @@ namespace DeviceSDK
             // thrown.
             if (_res.ParamsLen < nBlockCount * 4)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(_res.Params, 0, oDataBuff, nIndex, nBlockCount * 4);
             return true;
@@ -297,8 +297,7 @@ namespace DeviceSDK
         /// </summary>
         public bool WritePwd(byte[] arrPwd)
         {
-            // The password goes into block 254 as 4 bytes, but Login checks only the first 3 of
-            // them.
+            // The password goes into block 254 as 4 bytes, and the same 4 bytes then log in.
             return (
                 WriteBlock(254, arrPwd, 0)
              && Login(arrPwd));
@@ -324,7 +323,7 @@ namespace DeviceSDK
 
             if (data[0] != bytConfig)
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             return true;
@@ -368,7 +367,7 @@ namespace DeviceSDK
             }
             if (!Assistant.IsEqual(old, 0, fdx, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -466,7 +465,7 @@ namespace DeviceSDK
             // The readback must equal the source bytes before the tag is configured or locked.
             if (!Assistant.IsEqual(oFDX, nIndex, data, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             return ConfigFDXB(bLockConfig, bLockData);
@@ -501,7 +500,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(check, 0, fdx, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

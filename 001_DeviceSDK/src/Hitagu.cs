@@ -161,7 +161,7 @@ namespace DeviceSDK
             // protocol error rather than a failed command.
             if (_res.ParamsLen < 6)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // oUID is overwritten in place, so the caller's input UID is replaced by the one the
             // tag reports.
@@ -269,7 +269,7 @@ namespace DeviceSDK
             // The UID is taken from the first 6 reply bytes; extra bytes are ignored.
             if (_res.ParamsLen < 6)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             byte[] _UID = new byte[6];
             Array.Copy(_res.Params, _UID, 6);
@@ -445,7 +445,7 @@ namespace DeviceSDK
             // needs nIndex + 13 bytes.
             if (_res.ParamsLen < 13)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(_res.Params, 0, oSystemInfo, nIndex, 13);
             return true;
@@ -512,7 +512,7 @@ namespace DeviceSDK
             // Counts of 1 to 8 are accepted, so one reply carries at most 8 × 4 = 32 data bytes.
             if (nBlockCount == 0 || nBlockCount > 8)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_FUNCTION_PARAM);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
             Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
@@ -541,7 +541,7 @@ namespace DeviceSDK
             // Each block is 4 bytes; reading 3 blocks needs at least 12 reply bytes.
             if (_res.ParamsLen < nBlockCount * 4)
             {
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(_res.Params, 0, oDataBuff, nIndex, nBlockCount * 4);
             return true;
@@ -625,7 +625,7 @@ namespace DeviceSDK
             // not checked.
             if (data[0] != bytConfig)
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             return true;
@@ -682,7 +682,7 @@ namespace DeviceSDK
             // is the final check on what was read back.
             if (!Assistant.IsEqual(old, 0, FDX, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -797,7 +797,8 @@ namespace DeviceSDK
             byte[] data = new byte[16];
 
             // All four blocks are written before any read. Verification then compares 16 bytes, so
-            // a partial write is reported as DeviceException.ERRCODE_LF_UNKNOWN only after the write sequence succeeds.
+            // a partial write is reported as DeviceException.ERRCODE_LF_UNKNOWN only after the
+            // write sequence succeeds.
             if (!(WriteBlock(0, oFDX, nIndex, oUID)
                 && WriteBlock(1, oFDX, nIndex + 4, oUID)
                 && WriteBlock(2, oFDX, nIndex + 8, oUID))
@@ -816,7 +817,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(oFDX, nIndex, data, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             // Configuration and locking run only after the data has been verified, so a tag is
@@ -864,7 +865,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(check, 0, fdx, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

@@ -506,7 +506,7 @@ namespace DeviceSDK
                 return false;
             }
 
-            // A read-back that differs from what was written is reported as ICCERR_TAG_TEST.
+            // A read-back that differs from what was written is reported as ERRCODE_LF_UNKNOWN.
             if (!Assistant.IsEqual(arrReadFDXB, 0, arrFDXB, 0, 16))
             {
                 m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;

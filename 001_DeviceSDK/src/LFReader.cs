@@ -142,7 +142,7 @@ namespace DeviceSDK {
             if( rsp.ErrorCode != DeviceException.S_OK)
 				throw new DeviceException( rsp.ErrorCode );
 			// A successful reply must carry at least one byte; an empty payload is reported as
-			// ERR_UNKNOWN rather than returning zero.
+			// ERRCODE_PROTOCOL_RSP rather than returning zero.
 			if(rsp.ParamsLen < 1)
 				throw new DeviceException( DeviceException.ERRCODE_PROTOCOL_RSP );
 			return rsp.Params[0];

@@ -1,7 +1,9 @@
 namespace IxviNo
 {
 	/// <summary>
-	/// Binding of an animal to a device, holding the device's copy of its fields. DeviceAnimalId is the animal's id on the device; 0 means the binding was made on the PC and the device has not reported it yet.
+	/// Binding of an animal to a device, holding the device's copy of its fields. DeviceAnimalId is
+	/// the animal's id on the device; 0 means the binding was made on the PC and the device has not
+	/// reported it yet.
 	/// </summary>
 	[NHibernate.Mapping.Attributes.ClassAttribute(Table="DeviceAnimal")]
 	public class DeviceAnimalEntity

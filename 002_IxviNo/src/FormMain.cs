@@ -29,13 +29,8 @@ namespace IxviNo
         private TabPage TabDeviceTemplate;
         private DataGridView ViewDevices, ViewAnimals, ViewRecords, ViewPastures, ViewSheds, ViewStyles, ViewPidMappings;
         private ToolStrip StripDevices, StripAnimals, StripRecords, StripPastures, StripSheds, StripStyles, StripPidMappings;
-        private Paging<ViewDevice> pagingDevice;
         private Paging<Animal2> pagingAnimal;
         private Paging<ViewRecordInfo> pagingRecord;
-        private Paging<Pasture> pagingPasture;
-        private Paging<ShedPasture> pagingShed;
-        private Paging<AnimalType> pagingStyle;
-        private Paging<ViewPidMapping> pagingPidMapping;
         private IContainer components = null;
 
         public FormMain()
@@ -73,13 +68,13 @@ namespace IxviNo
         {
             try
             {
-                pagingDevice = Show(StripDevices, ViewDevices, DBService.FindAll<DeviceEntity>(), (i, a) => new ViewDevice() { Id = i, Entity = a });
+                Show(StripDevices, ViewDevices, DBService.FindAll<DeviceEntity>(), (i, a) => new ViewDevice() { Id = i, Entity = a });
                 pagingAnimal = Show(StripAnimals, ViewAnimals, DBService.FindAll<ViewAnimalEntity2>(), (i, a) => new Animal2() { Id = i, Entity = a });
                 pagingRecord = Show(StripRecords, ViewRecords, DBService.FindAll<ViewRecordEntity>(), (i, a) => new ViewRecordInfo() { Id = i, Entity = a });
-                pagingPasture = Show(StripPastures, ViewPastures, DBService.FindAll<PastureEntity>(), (i, a) => new Pasture() { Id = i, Entity = a });
-                pagingShed = Show(StripSheds, ViewSheds, DBService.FindAll<ViewShedPastureEntity>(), (i, a) => new ShedPasture() { Id = i, Entity = a });
-                pagingStyle = Show(StripStyles, ViewStyles, DBService.FindAll<AnimalTypeEntity>(), (i, a) => new AnimalType() { Id = i, Entity = a });
-                pagingPidMapping = Show(StripPidMappings, ViewPidMappings, DBService.FindAll<PidMappingEntity>(), (i, a) => new ViewPidMapping() { Id = i, Entity = a });
+                Show(StripPastures, ViewPastures, DBService.FindAll<PastureEntity>(), (i, a) => new Pasture() { Id = i, Entity = a });
+                Show(StripSheds, ViewSheds, DBService.FindAll<ViewShedPastureEntity>(), (i, a) => new ShedPasture() { Id = i, Entity = a });
+                Show(StripStyles, ViewStyles, DBService.FindAll<AnimalTypeEntity>(), (i, a) => new AnimalType() { Id = i, Entity = a });
+                Show(StripPidMappings, ViewPidMappings, DBService.FindAll<PidMappingEntity>(), (i, a) => new ViewPidMapping() { Id = i, Entity = a });
                 foreach (TabPage page in TabMain.TabPages)
                 {
                     if (page.Tag is string deviceId)

@@ -1,7 +1,9 @@
 using DeviceSDK;
 using Newtonsoft.Json.Linq;
+using NHibernate.Criterion;
 using NHibernate.Mapping.Attributes;
 using NPOI.SS.UserModel;
+using System;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -94,31 +96,41 @@ namespace IxviNo {
         /// The animal is the one bound to the PDA's animal id, else the one with the same pid or eid.
         /// </summary>
         public static SourceRecordEntity Check(JObject record, string deviceId) {
-            if (!record.ContainsKey("t")) throw new System.Exception("Invalid params");
+            if (!record.ContainsKey("t")) {
+                throw new Exception("Invalid params");
+            }
             string pid = ((string)record.GetValue("pid"))?.Trim() ?? "";
             string eid = ((string)record.GetValue("eid"))?.Trim() ?? "";
             long deviceAnimalId = (long?)record.GetValue("id") ?? 0L;
-            if (string.IsNullOrEmpty(pid) && string.IsNullOrEmpty(eid) && deviceAnimalId == 0L) throw new System.Exception("Invalid params");
-            string recordTime = System.DateTimeOffset.FromUnixTimeMilliseconds((long)record.GetValue("t")).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            if (string.IsNullOrEmpty(pid) && string.IsNullOrEmpty(eid) && deviceAnimalId == 0L) {
+                throw new Exception("Invalid params");
+            }
+            string recordTime = DateTimeOffset.FromUnixTimeMilliseconds((long)record.GetValue("t")).ToString("yyyy-MM-ddTHH:mm:ssZ");
 
-            var same = NHibernate.Criterion.Restrictions.Conjunction();
-            same.Add(NHibernate.Criterion.Restrictions.Eq("DeviceId", deviceId));
-            same.Add(NHibernate.Criterion.Restrictions.Eq("RecordTime", recordTime));
-            same.Add(NHibernate.Criterion.Restrictions.Eq("Pid", pid));
-            same.Add(NHibernate.Criterion.Restrictions.Eq("Eid", eid));
-            if (DBService.FindOne<SourceRecordEntity>(same) != null) return null;
+            Conjunction same = Restrictions.Conjunction();
+            same.Add(Restrictions.Eq("DeviceId", deviceId));
+            same.Add(Restrictions.Eq("RecordTime", recordTime));
+            same.Add(Restrictions.Eq("Pid", pid));
+            same.Add(Restrictions.Eq("Eid", eid));
+            if (DBService.FindOne<SourceRecordEntity>(same) != null) {
+                return null;
+            }
 
             long animalId = 0L;
             if (deviceAnimalId != 0L) {
-                var binding = NHibernate.Criterion.Restrictions.Conjunction();
-                binding.Add(NHibernate.Criterion.Restrictions.Eq("DeviceId", deviceId));
-                binding.Add(NHibernate.Criterion.Restrictions.Eq("DeviceAnimalId", deviceAnimalId));
+                Conjunction binding = Restrictions.Conjunction();
+                binding.Add(Restrictions.Eq("DeviceId", deviceId));
+                binding.Add(Restrictions.Eq("DeviceAnimalId", deviceAnimalId));
                 animalId = DBService.FindAll<DeviceAnimalEntity>(binding).Find(a => a.AnimalId != 0L)?.AnimalId ?? 0L;
             }
             if (animalId == 0L && (!string.IsNullOrEmpty(pid) || !string.IsNullOrEmpty(eid))) {
-                var ids = NHibernate.Criterion.Restrictions.Disjunction();
-                if (!string.IsNullOrEmpty(pid)) ids.Add(NHibernate.Criterion.Restrictions.Eq("Pid", pid));
-                if (!string.IsNullOrEmpty(eid)) ids.Add(NHibernate.Criterion.Restrictions.Eq("Eid", eid));
+                Disjunction ids = Restrictions.Disjunction();
+                if (!string.IsNullOrEmpty(pid)) {
+                    ids.Add(Restrictions.Eq("Pid", pid));
+                }
+                if (!string.IsNullOrEmpty(eid)) {
+                    ids.Add(Restrictions.Eq("Eid", eid));
+                }
                 animalId = DBService.FindAll<AnimalEntity>(ids).Select(a => a.Id).FirstOrDefault();
             }
             double? celsius = (double?)record.GetValue("temperature");
@@ -129,14 +141,16 @@ namespace IxviNo {
                 AnimalId = animalId,
                 Pid = pid,
                 Eid = eid,
-                Temperature = celsius.HasValue ? (int)System.Math.Round(celsius.Value * 100 + 27315) : 0,
+                Temperature = celsius.HasValue ? (int)Math.Round(celsius.Value * 100 + 27315) : 0,
                 Source = (string)record.GetValue("source"),
                 State = (int?)record.GetValue("state") ?? 0
             };
         }
 
         public static void Save(SourceRecordEntity source, string deviceId) {
-            if (source == null) return;
+            if (source == null) {
+                return;
+            }
             DBService.SaveOne(source);
             DBService.SaveOne(new RecordEntity {
                 TaskId = source.TaskId,

@@ -5,7 +5,8 @@ using System.Collections.Generic;
 namespace IxviNo
 {
 	/// <summary>
-	/// View row of an animal as a device will get it: one row per binding (Id is the binding's Id) and one per animal bound to no device (Id is minus the animal's Id, DeviceId is null).
+	/// View row of an animal as a device will get it: one row per binding (Id is the binding's Id)
+	/// and one per animal bound to no device (Id is minus the animal's Id, DeviceId is null).
 	/// </summary>
 	[NHibernate.Mapping.Attributes.ClassAttribute(Table="ViewDeviceAnimal")]
 	public class ViewDeviceAnimalEntity

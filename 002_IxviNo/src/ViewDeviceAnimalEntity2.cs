@@ -1,7 +1,9 @@
 namespace IxviNo
 {
 	/// <summary>
-	/// View row of one binding joined to its animal (PC side) and its style, shed and pasture; the fields ending in 2 are the device side. Id is negative when the animal no longer exists, and the PC fields then repeat the device side.
+	/// View row of one binding joined to its animal (PC side) and its style, shed and pasture; the
+	/// fields ending in 2 are the device side. Id is negative when the animal no longer exists, and
+	/// the PC fields then repeat the device side.
 	/// </summary>
 	[NHibernate.Mapping.Attributes.ClassAttribute(Table="ViewDeviceAnimal2")]
 	public class ViewDeviceAnimalEntity2

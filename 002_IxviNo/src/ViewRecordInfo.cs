@@ -147,8 +147,8 @@ namespace IxviNo
 		}
 
 		/// <summary>
-		/// Spreadsheet cells start at 0 with ShortId, so they sit one column left of ToRow, which
-		/// has no Id column.
+		/// Spreadsheet cells start at 0 with ShortId and leave out ToRow's Id column, as the headers
+		/// do.
 		/// </summary>
 		public void Export(IRow row)
 		{
