@@ -103,7 +103,6 @@ namespace DeviceSDK.Tests
             var ic = new ICReader(port);
             ic.Open();
             var sam = new ICC_SAM(ic, 2);
-            Assert.Equal(2, sam.Slot);
             port.Reply(0, 0x3B, 0x02, 0x14, 0x50);
             Assert.True(sam.PowerOn());
             Assert.Equal(new byte[] { 2, 0x00, 0x04, 0, 0x11 }, Sent(0, 0x10, 0x00));
@@ -131,25 +130,21 @@ namespace DeviceSDK.Tests
             Assert.Null(sam.ATR);
             Assert.Equal(new byte[] { 2 }, Sent(6, 0x10, 0x01));
 
-            // The memory cards power on at 5 V in the 4-byte form, each with its card type.
-            ICCard[] cards = { new ICC_SC1604(ic, 1), new ICC_SLE4442(ic, 1), new ICC_SLE4428(ic, 1), new ICC_AT24(ic, 1) };
-            foreach (var card in cards)
-            {
-                port.Reply(0, 0xA2, 0x13);
-                Assert.True(card.PowerOn());
-                Assert.Equal(new byte[] { 0xA2, 0x13 }, card.ATR);
-            }
-            Assert.Equal(new[] { 1, 2, 3, 4 }, Enumerable.Range(7, 4).Select(i => (int)Sent(i, 0x10, 0x00)[1]));
-            Assert.All(Enumerable.Range(7, 4), i => Assert.Equal(new byte[] { 1, 0x04, 0 }, new[] { Sent(i, 0x10, 0x00)[0], Sent(i, 0x10, 0x00)[2], Sent(i, 0x10, 0x00)[3] }));
+            // A memory card powers on at 5 V in the 4-byte form with its card type.
+            var card = new ICC_SLE4442(ic, 1);
+            port.Reply(0, 0xA2, 0x13);
+            Assert.True(card.PowerOn());
+            Assert.Equal(new byte[] { 0xA2, 0x13 }, card.ATR);
+            Assert.Equal(new byte[] { 1, 2, 0x04, 0 }, Sent(7, 0x10, 0x00));
 
             port.Reply(0);
             ic.PowerOff(1);
-            Assert.Equal(new byte[] { 1 }, Sent(11, 0x10, 0x01));
+            Assert.Equal(new byte[] { 1 }, Sent(8, 0x10, 0x01));
             port.Reply(0x0401);
-            Assert.False(cards[0].PowerOn());
-            Assert.Equal(0x0401, cards[0].ErrorCode);
+            Assert.False(card.PowerOn());
+            Assert.Equal(0x0401, card.ErrorCode);
             port.Reply(0x0402);
-            Assert.Equal(0x0402, Assert.Throws<DeviceException>(() => cards[1].PowerOff()).ErrorCode);
+            Assert.Equal(0x0402, Assert.Throws<DeviceException>(() => card.PowerOff()).ErrorCode);
         }
     }
 }

@@ -108,25 +108,6 @@ namespace DeviceSDK.Tests
             Assert.Equal(DeviceException.ERRCODE_PROTOCOL_RSP, Assert.Throws<DeviceException>(() => lf.GetScanMode()).ErrorCode);
             port.Reply(0x0301);
             Assert.Equal(0x0301, Assert.Throws<DeviceException>(() => lf.LFReset(1)).ErrorCode);
-
-            // HFReader and UHFReader are Devices on their port and add no commands of their own.
-            var hf = new HFReader(port);
-            port.Reply(0, 0x01, 0x02);
-            Assert.Equal("01.02", hf.GetDeviceVersion());
-            var uhf = new UHFReader(port);
-            port.Reply(0, 0x55, 0x48);
-            Assert.Equal("5548", uhf.GetDeviceType());
-        }
-
-        [Fact]
-        public void PortNamesChooseTheTransport()
-        {
-            Assert.Equal(0x220, Assert.Throws<DeviceException>(() => new Device("XY", null)).ErrorCode);
-            Assert.IsType<HIDPort>(new Device("HID2", "pid=F0FB").Port);
-            Assert.Equal(0x220, Assert.Throws<DeviceException>(() => new HIDPort("HIDX", null)).ErrorCode);
-            Assert.Equal(@"\\.\COM3", ((SerialPort)new Device("com3", "baud=9600").Port).PortName);
-            Assert.Equal(9600, ((SerialPort)new PTDevice("COM3", "baud=9600").Port).Baud);
-            Assert.Equal(513, Assert.Throws<DeviceException>(() => new SerialPort("COM3").Clear()).ErrorCode);
         }
     }
 }

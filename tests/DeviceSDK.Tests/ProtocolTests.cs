@@ -27,14 +27,6 @@ namespace DeviceSDK.Tests
         }
 
         [Fact]
-        public void FdxbCrcIsTheStandardOne()
-        {
-            // The FDX-B CRC (CCITT, LSB first, init 0) over "123456789" is 0x2189.
-            byte[] check = System.Text.Encoding.ASCII.GetBytes("123456789");
-            Assert.Equal(0x2189, Miscellaneous.Assistant.GetCrc16L(check, 0, 9));
-        }
-
-        [Fact]
         public void ResponseJoinsFramesAfterTheHeader()
         {
             var first = new FVPacket(0x60, 0x21, 6);

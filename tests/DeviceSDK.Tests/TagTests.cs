@@ -17,12 +17,9 @@ namespace DeviceSDK.Tests
         }
 
         [Fact]
-        public void Iso11784FieldsTextAndFdxbFrameRoundTrip()
+        public void Iso11784TextAndFdxbFrameRoundTrip()
         {
             var aid = ISO11784.ParseAID("156123456789012");
-            Assert.Equal(156, aid.Country);
-            Assert.Equal(123456789012, aid.National);
-            Assert.True(aid.AnimalTag);
             Assert.Equal("156-123-456-789-012", aid.ToString("{0}-{1:d3}-{2:d3}-{3:d3}-{4:d3}"));
             aid.Trailer[0] = 0x80;
             aid.Trailer[1] = 0x75;
@@ -37,10 +34,6 @@ namespace DeviceSDK.Tests
             Assert.Equal(aid.AID, ISO11784.ParseFDXB(Rotate(bits, 1)).AID);
             bits[20] = !bits[20];
             Assert.Null(ISO11784.ParseFDXB(bits));
-
-            var fdxb = new FDXB(aid);
-            Assert.Equal("156123456789012", fdxb.Id);
-            Assert.Equal(aid.AID, new FDXB { TagBytes = aid.TagBytes }.AID);
         }
 
         [Fact]

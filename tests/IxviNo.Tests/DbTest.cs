@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -66,6 +68,15 @@ namespace IxviNo.Tests
                 Application.Idle -= idle;
             }
             return shown;
+        }
+
+        /// <summary>Points the PDA service, which the main window starts, at a free loopback port.</summary>
+        protected static void UseFreeApiPort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            AppOptions.ApiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
         }
 
         protected static T Field<T>(object form, string name)

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using NPOI.HSSF.UserModel;
 using Xunit;
@@ -54,19 +55,29 @@ namespace IxviNo.Tests
         }
 
         [Fact]
-        public void DeviceTabIsClonedFromTheTemplate()
+        public void DeviceRowOpensATabWithTheDevicesBindings()
         {
+            DBService.SaveOne(new DeviceEntity { Id = "PDA1", DeviceType = "PDA" });
+            foreach (var (device, shortId) in new[] { ("PDA1", "1001"), ("PDA1", "1002"), ("PDA2", "1003") })
+            {
+                var animal = new AnimalEntity { ShortId = shortId, Pid = "P" + shortId, CreateTime = "2026-01-01T00:00:00Z" };
+                DBService.SaveOne(animal);
+                DBService.SaveOne(new DeviceAnimalEntity { DeviceId = device, AnimalId = animal.Id, ShortId = shortId, Pid = animal.Pid });
+            }
+            UseFreeApiPort();
             using (var form = new FormMain())
             {
-                var template = Field<TabPage>(form, "TabDeviceTemplate");
-                var page = Assistant.CloneTabPage("PDA1", "PDA1", "TabDevicePDA1", template);
-                var grid = (DataGridView)page.Controls["ViewBindingPDA1"];
-                Assert.Equal(9, grid.Columns.Count);
-                Assert.Equal("同步状态", grid.Columns[7].HeaderText);
-                Assert.Equal("ViewBindingColumn7_Copy", grid.Columns[7].Name);
-                Assert.NotNull(page.Controls["StripDeviceTaskPDA1"]);
-                Assert.Equal(3, ((DataGridView)page.Controls["ViewDeviceTaskPDA1"]).Columns.Count);
-                Assert.Equal("设备-PDA1     ", page.Text);
+                form.Show();
+                var devices = Field<DataGridView>(form, "ViewDevices");
+                Assert.Equal("PDA1", devices.Rows[0].Cells[1].Value);
+
+                // The grid raises CellDoubleClick for the device row, as a user's double-click does.
+                typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(devices, new object[] { new DataGridViewCellEventArgs(1, 0) });
+                var page = Field<TabControl>(form, "TabMain").SelectedTab;
+                Assert.Equal("PDA1", page.Tag);
+                var bindings = (DataGridView)page.Controls["ViewBindingPDA1"];
+                Assert.Equal(new[] { "1001", "1002" }, bindings.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));
+                form.Close();
             }
         }
     }

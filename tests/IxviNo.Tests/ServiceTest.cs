@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,10 +18,7 @@ namespace IxviNo.Tests
 
         protected ServiceTest()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            AppOptions.ApiPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            UseFreeApiPort();
             FormMain.DeviceTypeList = new List<DeviceType> { new DeviceType { Id = "PDA", TagTypes = new[] { 1 }, Types = new string[0] } };
             HttpService.Init(false);
             HttpService.AccessId = "PDA1";

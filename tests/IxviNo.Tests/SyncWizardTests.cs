@@ -1,11 +1,15 @@
+using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using NHibernate.Criterion;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace IxviNo.Tests
 {
-    public class SyncWizardTests : DbTest
+    public class SyncWizardTests : ServiceTest
     {
         private static long AddAnimal(string shortId, string pid, long shedId = 0)
         {
@@ -74,26 +78,68 @@ namespace IxviNo.Tests
             Assert.Null(sent["id"]);
         }
 
-        [Fact]
-        public void DownloadListHasBindingsAndUnboundAnimalsWithTheirOwnIds()
+        /// <summary>
+        /// Makes a PDA's call from another thread while this one, the windows' thread, handles the
+        /// service's calls into the sync window.
+        /// </summary>
+        private static T Pump<T>(Func<T> call)
         {
-            long bound = AddAnimal("1001", "P1");
-            AddAnimal("1002", "P2");
-            var binding = new DeviceAnimalEntity { DeviceId = "PDA1", AnimalId = bound, ShortId = "1001" };
-            DBService.SaveOne(binding);
+            var task = Task.Run(call);
+            while (!task.IsCompleted)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            return task.Result;
+        }
 
-            var rows = DBService.FindAll<ViewDeviceAnimalEntity>().OrderBy(r => r.ShortId).ToList();
-            Assert.Equal(binding.Id, rows[0].Id);
-            Assert.Equal("PDA1", rows[0].DeviceId);
-            Assert.True(rows[1].Id < 0);
-            Assert.Null(rows[1].DeviceId);
-            Assert.Equal(new object[] { 2, "1002", "红", "P2", "E1002", "公" }, new ViewDeviceAnimal { Id = 2, Entity = rows[1] }.ToRow(2).Take(6));
+        [Fact]
+        public void WizardShowsConflictsRemovesBindingsAndThenLetsThePdaDownload()
+        {
+            long stored = AddAnimal("1001", "P1");
+            DBService.SaveOne(new DeviceAnimalEntity { DeviceId = "PDA1", DeviceAnimalId = 11, AnimalId = stored, Pid = "P1", Eid = "E1001", ShortId = "1001" });
+            HttpService.AccessId = null;
+            using (var form = new FormQRCoder())
+            {
+                form.Show();
+                Pump(() => Call("State", new { deviceId = "PDA1", serverSyncId = 0, mobileSyncId = 0, deviceType = "PDA" }));
+                Pump(() => { UploadConfig(); return 0; });
+                Pump(() => Call("UploadAnimals", new { deviceId = "PDA1", serverSyncId = 1, mobileSyncId = 5, animals = new[] { Animal(11, "P1", "E9", "1001"), Animal(12, "P2", "E2", "1002") } }));
+                Pump(() => Call("State", new { deviceId = "PDA1", serverSyncId = 1, mobileSyncId = 5, finished = 1 }));
 
-            // Removing the unbound row's "binding" removes nothing.
-            DBService.Delete<DeviceAnimalEntity>(rows[1].Id);
-            Assert.Single(DBService.FindAll<DeviceAnimalEntity>());
-            DBService.Delete<DeviceAnimalEntity>(rows[0].Id);
-            Assert.Equal(2, DBService.FindAll<ViewDeviceAnimalEntity>().Count(r => r.DeviceId == null));
+                Assert.Empty(Click(form, "BtnNext_Click"));
+                var conflicts = Field<DataGridView>(form, "ViewAnimal");
+                Assert.Equal("E1001*", conflicts.Rows.Cast<DataGridViewRow>().Single().Cells[4].Value);
+
+                // 修复 takes the PDA's eid, the analysis is run again and finds no conflict.
+                EventHandler repair = (s, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<FormAnimalRepair2>().SingleOrDefault();
+                    if (dialog == null || dialog.DialogResult == DialogResult.OK) return;
+                    Field<RadioButton[]>(dialog, "RadioPda")[0].Checked = true;
+                    Click(dialog, "BtnOk_Click");
+                };
+                conflicts.Rows[0].Selected = true;
+                Application.Idle += repair;
+                Assert.Empty(Click(form, "BtnRepair_Click"));
+                Application.Idle -= repair;
+                Assert.Empty(conflicts.Rows);
+
+                Assert.Empty(Click(form, "BtnNext_Click"));
+                var list = Field<DataGridView>(form, "ViewDeviceAnimal");
+                Assert.Equal(2, list.Rows.Count);
+                list.ClearSelection();
+                list.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[1].Value == "1002").Selected = true;
+                Assert.Equal(new[] { "是否确认删除" }, Click(form, "BtnRemoveAnimal_Click", DialogResult.Yes));
+                Assert.Equal(new[] { "1001" }, DBService.FindAll<DeviceAnimalEntity>().Select(b => b.ShortId));
+
+                Assert.Equal("In manual processing", Pump(() => Refusal("DownloadAnimals", new { deviceId = "PDA1" })));
+                Assert.Empty(Click(form, "BtnNext_Click"));
+                var sent = (JArray)Pump(() => Call("DownloadAnimals", new { deviceId = "PDA1" }))["animals"];
+                Assert.Equal(new[] { "1001" }, sent.Select(a => (string)a["shortId"]));
+                Assert.Equal("E9", (string)sent[0]["eid"]);
+                form.Close();
+            }
         }
     }
 }

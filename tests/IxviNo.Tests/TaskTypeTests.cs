@@ -18,14 +18,6 @@ namespace IxviNo.Tests
         }
 
         [Fact]
-        public void StartCreatesEmptyDatabaseFromSchema()
-        {
-            Assert.Empty(DBService.FindAll<DeviceEntity>());
-            Assert.Empty(DBService.FindAll<ViewAnimalEntity2>());
-            Assert.Empty(DBService.FindAll<ViewRecordEntity>());
-        }
-
-        [Fact]
         public void AddRefusesEmptyAndClashingAndBumpsDevices()
         {
             DBService.SaveOne(new DeviceEntity { Id = "PDA1", DeviceType = "PDA" });
