@@ -1,5 +1,4 @@
 using System.Linq;
-using NHibernate.Criterion;
 using Newtonsoft.Json.Linq;
 using Xunit;
 

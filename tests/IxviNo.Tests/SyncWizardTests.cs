@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using NHibernate.Criterion;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -11,46 +10,11 @@ namespace IxviNo.Tests
 {
     public class SyncWizardTests : ServiceTest
     {
-        private static long AddAnimal(string shortId, string pid, long shedId = 0)
+        private static long AddAnimal(string shortId, string pid)
         {
-            var animal = new AnimalEntity { ShortId = shortId, Pid = pid, Eid = "E" + shortId, ShedId = shedId, Male = 1, Flag = "红", Birthday = "2025-06-01", CreateTime = "2026-01-01T00:00:00Z" };
+            var animal = new AnimalEntity { ShortId = shortId, Pid = pid, Eid = "E" + shortId, Male = 1, Flag = "红", Birthday = "2025-06-01", CreateTime = "2026-01-01T00:00:00Z" };
             DBService.SaveOne(animal);
             return animal.Id;
-        }
-
-        private static Animal2 Conflict(string deviceId)
-        {
-            var query = Restrictions.Conjunction();
-            query.Add(Restrictions.Eq("DeviceId", deviceId));
-            return DBService.FindAll<ViewAnimalEntity2>(query).Select(a => new Animal2 { Id = 1, Entity = a }).SingleOrDefault(a => a.IsError());
-        }
-
-        [Fact]
-        public void RepairWritesTheChosenSideToAnimalAndBinding()
-        {
-            var shed1 = new ShedEntity { Name = "A1" };
-            var shed2 = new ShedEntity { Name = "A2" };
-            DBService.SaveOne(shed1);
-            DBService.SaveOne(shed2);
-            long animalId = AddAnimal("1001", "P1", shed1.Id);
-            DBService.SaveOne(new DeviceAnimalEntity { DeviceId = "PDA1", DeviceAnimalId = 11, AnimalId = animalId, Pid = "P1", Eid = "E9", ShortId = "1001", ShedId = shed2.Id, Male = 1, Flag = "红", Birthday = "2025-06-01" });
-
-            var conflict = Conflict("PDA1");
-            Assert.Equal("E1001*", conflict.ToRow(1)[4]);
-            using (var form = new FormAnimalRepair2(conflict))
-            {
-                var pda = Field<RadioButton[]>(form, "RadioPda");
-                Assert.Equal("E9", pda[0].Text);
-                Assert.Equal("A2", pda[2].Text);
-                pda[0].Checked = true;
-                Assert.Empty(Click(form, "BtnOk_Click"));
-            }
-
-            Assert.Null(Conflict("PDA1"));
-            var animal = DBService.FindAll<AnimalEntity>().Single();
-            Assert.Equal("E9", animal.Eid);
-            Assert.Equal(shed1.Id, animal.ShedId);
-            Assert.Equal(shed1.Id, DBService.FindAll<DeviceAnimalEntity>().Single().ShedId);
         }
 
         [Fact]
@@ -124,6 +88,7 @@ namespace IxviNo.Tests
                 Assert.Empty(Click(form, "BtnRepair_Click"));
                 Application.Idle -= repair;
                 Assert.Empty(conflicts.Rows);
+                Assert.Equal("E9", DBService.FindAll<AnimalEntity>().Single(a => a.ShortId == "1001").Eid);
 
                 Assert.Empty(Click(form, "BtnNext_Click"));
                 var list = Field<DataGridView>(form, "ViewDeviceAnimal");

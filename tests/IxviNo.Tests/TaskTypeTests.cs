@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows.Forms;
-using NHibernate.Criterion;
 using Xunit;
 
 namespace IxviNo.Tests
