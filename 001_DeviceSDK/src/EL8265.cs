@@ -573,7 +573,7 @@ namespace DeviceSDK
         }
 
         /// <summary>
-        /// The blocks are read without a UID and rewritten only if the 16 bytes differ, which saves
+        /// The blocks are read with oUID and rewritten only if the 16 bytes differ, which saves
         /// writes when the tag already carries this ID. The final compare runs on both paths: on a
         /// tag that already matched it passes at once, and after a rewrite it checks the read-back.
         /// </summary>
@@ -583,22 +583,22 @@ namespace DeviceSDK
             byte[] oFDXBuffer = Assistant.ToBytes(oIsoData.CreateFDXB(), 0, 16, true);
 
             byte[] oBuffer = new byte[16];
-            if (!ReadBlock(nSlot, 0, oBuffer, 0) ||
-                !ReadBlock(nSlot, 1, oBuffer, 4) ||
-                !ReadBlock(nSlot, 2, oBuffer, 8) ||
-                !ReadBlock(nSlot, 3, oBuffer, 12)) return false;
+            if (!ReadBlock(nSlot, 0, oBuffer, 0, oUID) ||
+                !ReadBlock(nSlot, 1, oBuffer, 4, oUID) ||
+                !ReadBlock(nSlot, 2, oBuffer, 8, oUID) ||
+                !ReadBlock(nSlot, 3, oBuffer, 12, oUID)) return false;
 
             if (!Assistant.IsEqual(oBuffer, 0, oFDXBuffer, 0, 16))
             {
-                if (!WriteBlock(nSlot, 0, oFDXBuffer, 0) ||
-                    !WriteBlock(nSlot, 1, oFDXBuffer, 4) ||
-                    !WriteBlock(nSlot, 2, oFDXBuffer, 8) ||
-                    !WriteBlock(nSlot, 3, oFDXBuffer, 12)) return false;
+                if (!WriteBlock(nSlot, 0, oFDXBuffer, 0, oUID) ||
+                    !WriteBlock(nSlot, 1, oFDXBuffer, 4, oUID) ||
+                    !WriteBlock(nSlot, 2, oFDXBuffer, 8, oUID) ||
+                    !WriteBlock(nSlot, 3, oFDXBuffer, 12, oUID)) return false;
 
-                if (!ReadBlock(nSlot, 0, oBuffer, 0) ||
-                    !ReadBlock(nSlot, 1, oBuffer, 4) ||
-                    !ReadBlock(nSlot, 2, oBuffer, 8) ||
-                    !ReadBlock(nSlot, 3, oBuffer, 12)) return false;
+                if (!ReadBlock(nSlot, 0, oBuffer, 0, oUID) ||
+                    !ReadBlock(nSlot, 1, oBuffer, 4, oUID) ||
+                    !ReadBlock(nSlot, 2, oBuffer, 8, oUID) ||
+                    !ReadBlock(nSlot, 3, oBuffer, 12, oUID)) return false;
             }
 
             if (!Assistant.IsEqual(oBuffer, 0, oFDXBuffer, 0, 16))
@@ -628,7 +628,7 @@ namespace DeviceSDK
 
         /// <summary>
         /// The configuration is rewritten to 0x89 with bytes 1 to 3 zero unless byte 0 is already
-        /// 0x89 and byte 1 is 0x01. The rewrite needs Select and Login with oPassWord first, then
+        /// 0x89 and byte 1 is 0x00. The rewrite needs Select and Login with oPassWord first, then
         /// five resets and a re-select before the read-back. The read-back must show byte 0 = 0x89
         /// and byte 1 = 0x00.
         /// </summary>
@@ -640,7 +640,7 @@ namespace DeviceSDK
             if (!ReadBlock(nSlot, 0xFF, oBuffer, 0, oUID)) return false;
 
             byte bytCfg = CONFIG_FLAG_TTF | CONFIG_FLAG_BIT128 | CONFIG_FLAG_BC | CONFIG_FLAG_4K;
-            if (bytCfg != oBuffer[0] || (oBuffer[1] != 0x01))
+            if (bytCfg != oBuffer[0] || (oBuffer[1] != 0x00))
             {
                 oBuffer[0] = bytCfg;
                 oBuffer[1] = 0x00;
@@ -664,17 +664,16 @@ namespace DeviceSDK
             }
 
             // Data blocks are locked before the configuration block. A failure part-way through
-            // returns false and leaves the earlier blocks locked. These lock calls pass no UID
-            // even if one was given.
+            // returns false and leaves the earlier blocks locked.
             if (bLockData)
             {
-                bLocked = (LockBlock(nSlot, 0x00) && LockBlock(nSlot, 0x01) && LockBlock(nSlot, 0x02) && LockBlock(nSlot, 0x03));
+                bLocked = (LockBlock(nSlot, 0x00, oUID) && LockBlock(nSlot, 0x01, oUID) && LockBlock(nSlot, 0x02, oUID) && LockBlock(nSlot, 0x03, oUID));
                 if (!bLocked) return false;
             }
 
             if (bLockConfig)
             {
-                bLocked = LockBlock(nSlot, 0xFF);
+                bLocked = LockBlock(nSlot, 0xFF, oUID);
                 if (!bLocked) return false;
             }
 
@@ -719,17 +718,17 @@ namespace DeviceSDK
         }
 
         /// <summary>
-        /// The writes and the compare both start at offset 0 of oFDX.
+        /// The writes and the compare both start at offset nIndex of oFDX.
         /// </summary>
         public bool FormatFDXB(byte nSlot, byte[] oFDX, int nIndex,
             bool bLockConfig, bool bLockData, byte[] oPassWord, byte[] oUID)
         {
             byte[] oBuffer = new byte[16];
 
-            if (!WriteBlock(nSlot, 0, oFDX, 0) ||
-                !WriteBlock(nSlot, 1, oFDX, 4) ||
-                !WriteBlock(nSlot, 2, oFDX, 8) ||
-                !WriteBlock(nSlot, 3, oFDX, 12)) return false;
+            if (!WriteBlock(nSlot, 0, oFDX, nIndex, oUID) ||
+                !WriteBlock(nSlot, 1, oFDX, nIndex + 4, oUID) ||
+                !WriteBlock(nSlot, 2, oFDX, nIndex + 8, oUID) ||
+                !WriteBlock(nSlot, 3, oFDX, nIndex + 12, oUID)) return false;
 
             if (!(Reset(nSlot) && Reset(nSlot) && Reset(nSlot) && Reset(nSlot) &&
                 Reset(nSlot))) return false;
@@ -741,7 +740,7 @@ namespace DeviceSDK
                 !ReadBlock(nSlot, 2, oBuffer, 8) ||
                 !ReadBlock(nSlot, 3, oBuffer, 12)) return false;
 
-            if (!Assistant.IsEqual(oFDX, 0, oBuffer, 0, 16))
+            if (!Assistant.IsEqual(oFDX, nIndex, oBuffer, 0, 16))
             {
                 m_iErrorCode = 0x0300;
 

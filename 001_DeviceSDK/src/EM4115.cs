@@ -178,6 +178,7 @@ namespace DeviceSDK
                 if (ReadPage(nSlot, 1, data, 0) == false)
                 {
                     cnt = 0x0;
+                    _encoder = encode;
                     continue;
                 }
                 if (encode == (IFD_CODER_BC | IFD_CODER_4K))
@@ -336,12 +337,16 @@ namespace DeviceSDK
             Array.Copy(DataBuff, nIndex, oCmd.Params, 8, 4);
 
             // The log line is appended before the command is sent, so failed writes are logged
-            // too, and an I/O exception here means the command is never sent. It prints the whole
-            // DataBuff, not just the four bytes from nIndex.
-            using (System.IO.StreamWriter sw = new System.IO.StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Program.txt", true))
+            // too. A log that cannot be written does not stop the command. It prints the whole
+            // DataBuff, not just the four bytes from nIndex, except on the password page 2.
+            try
             {
-                sw.WriteLine(string.Format("page={0},val={1}", nPage, BitConverter.ToString(DataBuff)));
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Program.txt", true))
+                {
+                    sw.WriteLine(string.Format("page={0},val={1}", nPage, nPage == 2 ? "****" : BitConverter.ToString(DataBuff)));
+                }
             }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) { }
 
             Response oRsp = m_oDevice.ExecuteCmd(oCmd);
             if (oRsp.ErrorCode != 0)
@@ -375,10 +380,14 @@ namespace DeviceSDK
             oCmd.Params[10] = (byte)(val >> 16);
             oCmd.Params[11] = (byte)(val >> 24);
 
-            using (System.IO.StreamWriter sw = new System.IO.StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Program.txt", true))
+            try
             {
-                sw.WriteLine(string.Format("page={0},val={1}", nPage, Convert.ToString(val)));
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Program.txt", true))
+                {
+                    sw.WriteLine(string.Format("page={0},val={1}", nPage, nPage == 2 ? "****" : Convert.ToString(val)));
+                }
             }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) { }
 
             Response oRsp = m_oDevice.ExecuteCmd(oCmd);
             if (oRsp.ErrorCode != 0)

@@ -708,9 +708,9 @@ namespace DeviceSDK
                     return false;
                 }
             }
-            // Locking always goes through FuseFDXB, even on the pigeon path through ConfigPigeon.
-            // FusePigeon is never reached from here.
-            return FuseFDXB(nSlot, bLockConfig, bLockData);
+            // A pigeon configuration (ConfigPigeon) is locked with FusePigeon, any other with
+            // FuseFDXB.
+            return (fdxConfig & EM4205_CONFIG_PIGEON) != 0 ? FusePigeon(nSlot, bLockConfig, bLockData) : FuseFDXB(nSlot, bLockConfig, bLockData);
         }
 
         /// <summary>

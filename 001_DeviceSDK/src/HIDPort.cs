@@ -255,8 +255,10 @@ namespace DeviceSDK
         protected void SendRaw(byte[] oPacket)
         {
             if (!IsOpen) throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
-            // The full feature report length is passed, so the buffer must hold that many bytes,
-            // with the report ID in byte 0.
+            // The full feature report length is passed, so a shorter buffer is padded with zeros to
+            // that length. The report ID is in byte 0.
+            if (oPacket.Length < m_Capabilities.FeatureReportByteLength)
+                Array.Resize(ref oPacket, m_Capabilities.FeatureReportByteLength);
             if (!Win32SDK.HidD_SetFeature(m_hPort, oPacket, (uint)m_Capabilities.FeatureReportByteLength))
                 throw new DeviceException(DeviceException.ERRCODE_COMM_SEND);
         }
@@ -359,8 +361,8 @@ namespace DeviceSDK
             {
                 Win32SDK.DeviceInterfaceDetailData oDetail = new Win32SDK.DeviceInterfaceDetailData();
                 // SetupAPI checks Size against the fixed header size of the detail structure, not
-                // the size of the whole managed struct.
-                oDetail.Size = 5;
+                // the size of the whole managed struct: 5 in a 32-bit process, 8 in a 64-bit one.
+                oDetail.Size = IntPtr.Size == 8 ? 8 : 5;
                 if (Win32SDK.SetupDiGetDeviceInterfaceDetail(
                     hInfoSet, ref oInterface, ref oDetail, length, ref length, IntPtr.Zero))
                     return oDetail.DevicePath;

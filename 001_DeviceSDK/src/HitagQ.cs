@@ -29,7 +29,7 @@ namespace DeviceSDK
         /// <summary>
         /// 数据传输速率标志
         /// </summary>
-        public const byte CONFIG_RATEMASK = 0x00;
+        public const byte CONFIG_RATEMASK = 0x03;
         /// <summary>
         /// 2k类型
         /// </summary>
@@ -45,7 +45,7 @@ namespace DeviceSDK
         /// <summary>
         /// 数据编码方式
         /// </summary>
-        public const byte CONFIG_CODEMASK = 0x00;
+        public const byte CONFIG_CODEMASK = 0x04;
         /// <summary>
         /// 位编码
         /// </summary>

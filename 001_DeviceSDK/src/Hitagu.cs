@@ -52,7 +52,7 @@ namespace DeviceSDK
         /// <summary>
         /// 数据传输速率标志
         /// </summary>
-        public const byte CONFIG_RATEMASK = 0x00;
+        public const byte CONFIG_RATEMASK = 0x03;
         /// <summary>
         /// 2k类型
         /// </summary>
@@ -68,7 +68,7 @@ namespace DeviceSDK
         /// <summary>
         /// 数据编码方式
         /// </summary>
-        public const byte CONFIG_CODEMASK = 0x00;
+        public const byte CONFIG_CODEMASK = 0x04;
         /// <summary>
         /// 位编码
         /// </summary>
@@ -649,12 +649,11 @@ namespace DeviceSDK
             byte[] old = new byte[16];
 
             // The grouping makes this true if any of the four reads fails, so the check is the
-            // same as four chained ANDs. This overload reads and writes without oUID, even when a
-            // UID is given.
-            if (!(ReadBlock(0, old, 0)
-                && ReadBlock(1, old, 4)
-                && ReadBlock(2, old, 8))
-                || !ReadBlock(3, old, 12))
+            // same as four chained ANDs. Reads and writes are addressed to oUID when one is given.
+            if (!(ReadBlock(0, old, 0, oUID)
+                && ReadBlock(1, old, 4, oUID)
+                && ReadBlock(2, old, 8, oUID))
+                || !ReadBlock(3, old, 12, oUID))
             {
                 return false;
             }
@@ -662,18 +661,18 @@ namespace DeviceSDK
             // Blocks are written only when their content differs, which avoids needless writes.
             if (!Assistant.IsEqual(old, 0, FDX, 0, 16))
             {
-                if (!(WriteBlock(0, FDX, 0)
-                    && WriteBlock(1, FDX, 4)
-                    && WriteBlock(2, FDX, 8))
-                    || !WriteBlock(3, FDX, 12))
+                if (!(WriteBlock(0, FDX, 0, oUID)
+                    && WriteBlock(1, FDX, 4, oUID)
+                    && WriteBlock(2, FDX, 8, oUID))
+                    || !WriteBlock(3, FDX, 12, oUID))
                 {
                     return false;
                 }
 
-                if (!(ReadBlock(0, old, 0)
-                && ReadBlock(1, old, 4)
-                && ReadBlock(2, old, 8))
-                    || !ReadBlock(3, old, 12))
+                if (!(ReadBlock(0, old, 0, oUID)
+                && ReadBlock(1, old, 4, oUID)
+                && ReadBlock(2, old, 8, oUID))
+                    || !ReadBlock(3, old, 12, oUID))
                 {
                     return false;
                 }
@@ -734,13 +733,13 @@ namespace DeviceSDK
             }
 
             // The data blocks are locked before the config block. Locking block 255 first could
-            // stop the config from being changed later, and the lock calls here never pass oUID.
+            // stop the config from being changed later.
             if (bLockData)
             {
-                if (!(LockBlock(0)
-                    && LockBlock(1)
-                    && LockBlock(2)
-                    && LockBlock(3)))
+                if (!(LockBlock(0, oUID)
+                    && LockBlock(1, oUID)
+                    && LockBlock(2, oUID)
+                    && LockBlock(3, oUID)))
                 {
                     return false;
                 }
@@ -748,7 +747,7 @@ namespace DeviceSDK
 
             if (bLockConfig)
             {
-                if (!LockBlock(255))
+                if (!LockBlock(255, oUID))
                 {
                     return false;
                 }

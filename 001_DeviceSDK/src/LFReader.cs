@@ -52,7 +52,7 @@ namespace DeviceSDK {
 		/// <param name="nGain">天线增益。取值"FCD1H" 为 24dB，"0D93H" 为 30dB，"0B89H" 为 36dB。</param>
 		public void LFConfig(byte nGain)
 		{
-			this.LFConfig( 0x00,  0x00, nGain);
+			this.LFConfig( 0x00,  0x08, nGain);
 		}
 		/// <summary>
 		/// 出厂默认的配置信息中，LF选项就包含了此四个参数。通常只需要设定线圈感应的增益参数。
@@ -64,7 +64,7 @@ namespace DeviceSDK {
 		/// <param name="nGain">天线增益。取值"FCD1H" 为 24dB，"0D93H" 为 30dB，"0B89H" 为 36dB。</param>
 		public void LFConfig(byte nSlot, byte nGain)
 		{
-			this.LFConfig( nSlot,  0x00, nGain);
+			this.LFConfig( nSlot,  0x08, nGain);
 		}
 		/// <summary>
 		/// 出厂默认的配置信息中，LF选项就包含了此四个参数。通常只需要设定线圈感应的增益参数。
@@ -82,8 +82,8 @@ namespace DeviceSDK {
 		/// <param name="nGain">天线增益。取值"FCD1H" 为 24dB，"0D93H" 为 30dB，"0B89H" 为 36dB。</param>
 		public void LFConfig(byte nSlot, byte nCardType, byte nGain)
 		{
-			// Layout is slot, preferred chip type, a reserved zero byte, then gain; the
-			// one-argument overload passes 0x00 for the chip type.
+			// Layout is slot, preferred chip type, a reserved zero byte, then gain; the shorter
+			// overloads pass 08H, all chip types, for the chip type.
 			Command cmd = new Command(CLA_LF, INS_LF_CONFIG, 4);
             cmd.Params[0] = nSlot;
             cmd.Params[1] = nCardType;

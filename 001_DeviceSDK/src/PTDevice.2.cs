@@ -118,14 +118,15 @@ namespace DeviceSDK
 
                 public override bool Equals( Object obj )
                 {
-                    // 如果obj为空，返回FALSE
-                    if(null ==  obj) 
+                    // 如果obj不是同样长度的Record，返回FALSE
+                    Record oRecord = obj as Record;
+                    if(null ==  oRecord || oRecord.m_oRaws.Length != m_oRaws.Length)
                         return false;
 
                     // 二进制比较内存字节数组
                     for( int i = 0; i < m_oRaws.Length; i++)
                     {
-                        if( m_oRaws[i]!= ((Record)obj).m_oRaws[i] )
+                        if( m_oRaws[i]!= oRecord.m_oRaws[i] )
                             return false;
                     }
 
@@ -135,7 +136,11 @@ namespace DeviceSDK
 
                 public override int GetHashCode()
                 {
-                    return base.GetHashCode ();
+                    // 与Equals一致，由字节数组计算
+                    int nHash = m_oRaws.Length;
+                    foreach( byte b in m_oRaws )
+                        nHash = nHash * 31 + b;
+                    return nHash;
                 }
 
                 public static Record BuildRecord(byte[] oRaws)

@@ -43,9 +43,9 @@ namespace DeviceSDK
             }
             public static Tag Parse(string strTTF)
             {
-                // A frame has the form "TYPE=DATA". A line with no '=' throws on strArray[1]. Any
-                // text after a second '=' is ignored.
-                string[] strArray = (strTTF).Split(new char[] { '=' });
+                // A frame has the form "TYPE=DATA". A line with no '=' throws on strArray[1]. The
+                // data keeps any further '='.
+                string[] strArray = (strTTF).Split(new char[] { '=' }, 2);
                 // The type is trimmed and upper-cased, but the data is passed through unchanged,
                 // so hex data must already be clean.
                 string strType = strArray[0].Trim().ToUpper();

@@ -44,7 +44,7 @@ namespace DeviceSDK {
                 throw new DeviceException(0x220);	//'Invalid port name'			
 
             //check there is COM, follow the format com#
-            if (strPortName.ToUpper().Substring(0, 3) != "COM" && strPortName.ToUpper().Substring(0, 7) != "\\\\.\\COM")
+            if (strPortName.ToUpper().Substring(0, 3) != "COM" && !strPortName.ToUpper().StartsWith("\\\\.\\COM"))
                 throw new DeviceException(0x220);	//'Invalid port name'		
             // A plain name gets the \\.\ device prefix, which Win32 needs for COM10 and above, so
             // "com12" becomes "\\.\COM12". A name already prefixed is only upper-cased.
@@ -63,7 +63,7 @@ namespace DeviceSDK {
                 throw new DeviceException(0x220);	//'Invalid port name'			
 
             //check there is COM, follow the format com#
-            if (strPortName.ToUpper().Substring(0, 3) != "COM" && strPortName.ToUpper().Substring(0, 7) != "\\\\.\\COM")
+            if (strPortName.ToUpper().Substring(0, 3) != "COM" && !strPortName.ToUpper().StartsWith("\\\\.\\COM"))
                 throw new DeviceException(0x220);	//'Invalid port name'		
             if (strPortName.ToUpper().Substring(0, 3) == "COM")
                 m_strPort = "\\\\.\\" + strPortName.ToUpper();	//strip off the com
@@ -72,13 +72,14 @@ namespace DeviceSDK {
 
             //set the defaults
             m_baudrate = 57600;
+            Timeout = 2000;
 
             //parse the params
             //format: baud=57600;timeout=5000;
             if (strParams != null && strParams != "") {
                 // Entries split on ';' or ','. Keys are case-insensitive, unknown keys and empty
-                // entries are ignored, and a non-numeric value makes int.Parse throw. Open later
-                // resets Timeout to 2000, so a timeout given here does not survive Open.
+                // entries are ignored, and a non-numeric value makes int.Parse throw. Open applies
+                // the timeout given here.
                 string[] strParaEntries = strParams.Split(new char[] { ';', ',' });
                 foreach (string strEntry in strParaEntries) {
                     string[] pairs = strEntry.Split(new char[] { '=' });
@@ -163,7 +164,8 @@ namespace DeviceSDK {
         //open the serial port, return true if successful
         public bool Open() {
             // Share mode 0 opens the port exclusively, so a port already held elsewhere makes Open
-            // return false.
+            // return false. A handle this port already holds is closed first.
+            Close();
             m_hPort = Win32SDK.CreateFile (m_strPort, 
                 Win32SDK.GENERIC_READ | Win32SDK.GENERIC_WRITE, 
                 0, 
@@ -193,9 +195,9 @@ namespace DeviceSDK {
             dcb.XonChar = 0;
             Win32SDK.SetCommState (m_hPort, ref dcb);
 
-            // Always resets Timeout to 2000 ms and the address to all 0xFF, discarding values set
-            // before Open.
-            this.Timeout = 2000;
+            // Applies the Timeout set before Open (2000 ms unless given) and resets the address to
+            // all 0xFF.
+            ApplyTimeout();
             m_address[0] = m_address[1] = m_address[2] = m_address[3] = 0xFF;
 
             return true;
@@ -369,14 +371,17 @@ namespace DeviceSDK {
             byte m_BytesReceived = 0;
             int nval;
             byte[] buffer = new byte[256];
-            // Timed-out reads only sleep 10 ms and retry. This method returns only on a complete
-            // frame or throws; the port timeout does not end the wait.
+            // Timed-out reads sleep 10 ms and retry until Timeout has passed since the call began,
+            // then 514 is thrown. Otherwise this method returns only on a complete frame or throws.
+            int nStart = System.Environment.TickCount;
             while (true) {
                 //read the next byte
                 nval = this.ReadByte();
 
                 //check for end of incoming bytes
                 if (nval < 0) {
+                    if ((uint)(System.Environment.TickCount - nStart) >= m_nTimeout)
+                        throw new DeviceException(514);	//receive timeout
                     System.Threading.Thread.Sleep (10);
                     continue;
                 }

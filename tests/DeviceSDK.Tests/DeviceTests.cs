@@ -99,11 +99,15 @@ namespace DeviceSDK.Tests
             lf.LFConfig(0, 0x35, 0x24);
             port.Reply(0);
             lf.LFReset(500);
+            // Given only the gain, the reader takes every chip type (08H).
+            port.Reply(0);
+            lf.LFConfig(0x24);
+            Assert.Equal(new byte[] { 0, 0x08, 0, 0x24 }, Sent(2).Skip(4));
             port.Reply(0, 2);
             Assert.Equal(2, lf.GetScanMode());
             Assert.Equal(new byte[] { 0, 0x35, 0, 0x24 }, Sent(0).Skip(4));
             Assert.Equal(new byte[] { 0, 0, 0xF4, 0x01 }, Sent(1).Skip(4));
-            Assert.Equal(new byte[] { 0x00, 0x00, 2, 0, 0x30, 0 }, Sent(2));
+            Assert.Equal(new byte[] { 0x00, 0x00, 2, 0, 0x30, 0 }, Sent(3));
             port.Reply(0);
             Assert.Equal(DeviceException.ERRCODE_PROTOCOL_RSP, Assert.Throws<DeviceException>(() => lf.GetScanMode()).ErrorCode);
             port.Reply(0x0301);

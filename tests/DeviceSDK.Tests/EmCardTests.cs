@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using DeviceSDK;
 using DeviceSDK.Miscellaneous;
@@ -71,12 +72,18 @@ namespace DeviceSDK.Tests
             Assert.True(tag.ChangePigeon(code));
             Assert.Equal(new byte[] { 0, 0xE3, 0x02, 0x22, 6, 0, 0, 0, key[4], key[5], 0, 0 }, Sent(3));
             Assert.Equal(5, port.Commands.Count);
+            // A configured pigeon tag is locked with the pigeon lock word.
+            port.Reply(0, 0x5F, 0, 0, 0x04);
+            port.Reply(0);
+            Assert.True(tag.ConfigPigeon(false, true));
+            Assert.Equal(new byte[] { 0, 0xE3, 0x03, 0x22, 0x63, 0, 0, 0 }, Sent(6));
+            port.Commands.Clear();
 
             var fdxm = new FDXM("CN", 42);
             byte[] image = Assistant.ToBytes(new FDXM("CN", 42).CreateFDXM(0, null), 0, 16, true);
             WritesAndReadBack(image);
             Assert.True(tag.ChangeFDXM(fdxm, 0, null));
-            AssertPageWrites(5, 5, image, 0x22);
+            AssertPageWrites(0, 5, image, 0x22);
         }
 
         [Fact]
@@ -100,9 +107,33 @@ namespace DeviceSDK.Tests
             port.Reply(0, 1, 2, 3, 4);
             byte[] pwd = new byte[4];
             Assert.True(tag.ReadPage(2, pwd, 0));
+            // The write log beside the program keeps the password out.
+            string log = AppDomain.CurrentDomain.BaseDirectory + "Program.txt";
+            File.Delete(log);
             port.Reply(0);
             Assert.True(tag.WritePwd(pwd));
             Assert.Equal(new byte[] { 0, 0xE3, 0x02, 0x22, 2, 0, 0, 0, 1, 2, 3, 4 }, Sent(14));
+            Assert.Equal("page=2,val=****", File.ReadAllText(log).Trim());
+            // A log that cannot be opened does not stop the write.
+            File.Delete(log);
+            Directory.CreateDirectory(log);
+            try
+            {
+                port.Reply(0);
+                Assert.True(tag.WritePage(3, pwd, 0));
+                Assert.Equal(16, port.Commands.Count);
+            }
+            finally
+            {
+                Directory.Delete(log);
+            }
+
+            // A failed read and a failed fallback read leave the next try on the requested coding.
+            port.Reply(0x0306);
+            port.Reply(0x0306);
+            for (int i = 0; i < 3; i++) port.Reply(0, 1, 2, 3, 4);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, tag.Active2(0, 0x22));
+            Assert.Equal(new byte[] { 0x22, 0x11, 0x22, 0x22, 0x22 }, Enumerable.Range(16, 5).Select(i => Sent(i)[3]));
         }
 
         [Fact]

@@ -63,14 +63,40 @@ namespace DeviceSDK.Tests
             for (int i = 0; i < 4; i++) port.Reply(0, 0, 0, 0, 0);
             for (int i = 0; i < 4; i++) port.Reply(0);
             for (int i = 0; i < 4; i++) port.Reply(0, fdxb.Skip(i * 4).Take(4).ToArray());
-            Assert.True(tag.ChangeFDXB(Aid));
+            Assert.True(tag.ChangeFDXB(Aid, Uid));
             for (int i = 0; i < 4; i++)
                 Assert.Equal(fdxb.Skip(i * 4).Take(4), Sent(4 + i).Skip(12));
+            // Every read and write is addressed to the given tag.
+            Assert.All(Enumerable.Range(0, 12), i => Assert.Equal(new byte[] { 0x10 }.Concat(Uid), Sent(i).Skip(3).Take(1).Concat(Sent(i).Skip(6).Take(6))));
+            // Configuring that tag locks its blocks by its UID too.
+            port.Reply(0, 0x2D, 0, 0, 0);
+            for (int i = 0; i < 4; i++) port.Reply(0);
+            Assert.True(tag.ConfigFDXB(false, true, Uid));
+            Assert.All(Enumerable.Range(13, 4), i => Assert.Equal(new byte[] { 0x08, 0x10, (byte)(i - 13), 0 }.Concat(Uid), Sent(i).Skip(2)));
+            port.Commands.Clear();
             for (int i = 0; i < 4; i++) port.Reply(0, 0, 0, 0, 0);
             for (int i = 0; i < 4; i++) port.Reply(0);
             for (int i = 0; i < 4; i++) port.Reply(0, 0, 0, 0, 0);
             Assert.False(tag.ChangeFDXB(Aid));
             Assert.Equal(DeviceException.ERRCODE_LF_UNKNOWN, tag.ErrorCode);
+        }
+
+        [Fact]
+        public void El8265FormatsFromTheGivenIndexAndLocksTheAddressedTag()
+        {
+            var tag = new EL8265(reader);
+            byte[] fdxb = Assistant.ToBytes(Aid.CreateFDXB(), 0, 16, true);
+            for (int i = 0; i < 10; i++) port.Reply(0);
+            for (int i = 0; i < 4; i++) port.Reply(0, fdxb.Skip(i * 4).Take(4).ToArray());
+            // The configuration the format writes (0x89, then zeros) is already there.
+            port.Reply(0, 0x89, 0, 0, 0);
+            for (int i = 0; i < 4; i++) port.Reply(0);
+            Assert.True(tag.FormatFDXB(0, new byte[] { 9, 9, 9, 9 }.Concat(fdxb).ToArray(), 4, false, true, Pwd, Uid));
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(new byte[] { 0x10, (byte)i, 0 }.Concat(Uid).Concat(fdxb.Skip(i * 4).Take(4)), Sent(i).Skip(3));
+            Assert.Equal(0xFF, Sent(14)[4]);
+            Assert.All(Enumerable.Range(15, 4), i => Assert.Equal(new byte[] { 0x08, 0x10, (byte)(i - 15), 0 }.Concat(Uid), Sent(i).Skip(2)));
+            Assert.Equal(19, port.Commands.Count);
         }
 
         [Fact]
