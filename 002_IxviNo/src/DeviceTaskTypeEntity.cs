@@ -36,17 +36,18 @@ namespace IxviNo
 		public virtual string DeviceId{ get; set;}
 
 		/// <summary>
-		/// Uses reference equality and the default hash, so two keys with the same values do not
-		/// compare equal.
+		/// Two keys with the same task type and device compare equal, as NHibernate needs of a
+		/// composite key.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			return base.Equals(obj);
+			var other = obj as DeviceTaskTypePKCompositeId;
+			return other != null && other.TaskTypeId == TaskTypeId && other.DeviceId == DeviceId;
 		}
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return TaskTypeId ^ (DeviceId?.GetHashCode() ?? 0);
 		}
 	}
 }

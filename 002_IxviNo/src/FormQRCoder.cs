@@ -146,6 +146,7 @@ namespace IxviNo
         }
         private void Step2(string id)
         {            
+            PanelDeviceAnimal.Enabled = true;
             PanelDevice.Visible = false;
             PanelAnimal.Visible = false;
             PanelDeviceAnimal.Visible = true;
@@ -295,12 +296,13 @@ namespace IxviNo
         }
         public void ShowQR(string text)
         {
-            var qrGenerator = new QRCoder.QRCodeGenerator();
+            using var qrGenerator = new QRCoder.QRCodeGenerator();
             // Error correction level Q with 20 pixels per module; the picture box zooms the result
             // down to 280 by 280.
-            var qrCodeData = qrGenerator.CreateQrCode(text, QRCoder.QRCodeGenerator.ECCLevel.Q);
-            var qrCode = new QRCoder.QRCode(qrCodeData);
+            using var qrCodeData = qrGenerator.CreateQrCode(text, QRCoder.QRCodeGenerator.ECCLevel.Q);
+            using var qrCode = new QRCoder.QRCode(qrCodeData);
             var image = qrCode.GetGraphic(20);
+            BoxQRCoder.Image?.Dispose();
             BoxQRCoder.Image = image;
         }
 
@@ -332,7 +334,8 @@ namespace IxviNo
         private void ViewDevice_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             // Column index 3 is the "disconnect" button column; the row is removed for any device,
-            // but the session is released only when that device holds it.
+            // but the session is released only when that device holds it. The id is removed from
+            // ids so the same device can reconnect and be treated as new.
             if (e.RowIndex >= 0 && ViewDevice.Columns[e.ColumnIndex] is DataGridViewButtonColumn)
             {
                 var row = ViewDevice.Rows[e.RowIndex];
@@ -340,11 +343,9 @@ namespace IxviNo
                 if (e.ColumnIndex == 3)
                 {
                     ViewDevice.Rows.RemoveAt(e.RowIndex);
+                    ids.Remove(id);
                     if (HttpService.AccessId == id)
                     {
-                        // The id is removed from ids so the same device can reconnect and be
-                        // treated as new.
-                        ids.Remove(id);
                         HttpService.AccessId = null;
                         HttpService.Busy = false;
                         AddText($"{id}断开连接。");
@@ -407,7 +408,8 @@ namespace IxviNo
                     BtnPrevious.Enabled = false;
                     PanelDeviceAnimal.Enabled = false;
                     // Step 2 marks the device for syncing and clears Busy so the service will
-                    // serve the download; the panel is disabled until the download completes.
+                    // serve the download; the panel is disabled until a session reaches step 2
+                    // again.
                     IxviNo.ViewDevice.UpdateServerSyncId(HttpService.AccessId);
                     HttpService.Busy = false;
                     AddText($"等待PDA下载数据。");
@@ -479,11 +481,11 @@ namespace IxviNo
             if (string.IsNullOrEmpty(HttpService.AccessId)) return;
             // The timer ticks every second; with no activity for more than 30 seconds the session
             // is dropped, its row removed and the service reset so another device can connect. The
-            // id stays in ids, so a later connection from it takes over through the known-device
-            // branch.
+            // id is removed from ids, so a later connection from it gets a row again.
             if ((DateTimeOffset.Now - ActiveTime).TotalSeconds > 30)
             {
                 AddText($"{HttpService.AccessId}连接超时，已断开。");
+                ids.Remove(HttpService.AccessId);
                 for (int i = 0; i < ViewDevice.Rows.Count; i++)
                 {
                     if (ViewDevice.Rows[i].Cells[1].Value.ToString() == HttpService.AccessId)

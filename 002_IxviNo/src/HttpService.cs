@@ -34,10 +34,11 @@ namespace IxviNo
                 listener.Prefixes.Add(string.Format("http://*:{0}/", AppOptions.ApiPort));
                 listener.Start();
                 _token = new CancellationTokenSource();
+                Task stopTask = Task.Delay(-1, _token.Token);
                 while (!_token.IsCancellationRequested)
                 {
                     Task<HttpListenerContext> contextTask = listener.GetContextAsync();
-                    Task completedTask = await Task.WhenAny(contextTask, Task.Delay(-1, _token.Token));
+                    Task completedTask = await Task.WhenAny(contextTask, stopTask);
                     if (completedTask == contextTask)
                     {
                         HttpListenerContext context = await contextTask;
@@ -180,9 +181,8 @@ namespace IxviNo
 
                     if (Busy == false)
                     {
-                        if (temp.ContainsKey("finished") && (int)temp.GetValue("finished") == 1 && stateValue != 1)
+                        if (temp.ContainsKey("finished") && (int)temp.GetValue("finished") == 1 && Interlocked.Exchange(ref stateValue, 1) != 1)
                         {
-                            stateValue = 1;
                             OnFinished?.Invoke();
 
                             DBService.Update<DeviceEntity>(junction0, (devices, session) =>
@@ -194,14 +194,14 @@ namespace IxviNo
                             });
 
                             device0.ServerSyncId = 0;
+                            device0.MobileSyncId = mobileSyncId;
                             var sql = $"delete from DeviceAnimalEntity where DeviceId = '{deviceId.Replace("'", "''")}' and DeviceAnimalId != 0l and MobileSyncId < {mobileSyncId}";
                             DBService.Delete(sql);
                             OnState?.Invoke("State", 2, 0);
                             Busy = true;
                         }
-                        else if (temp.ContainsKey("finished") && (int)temp.GetValue("finished") == 2 && stateValue != 2)
+                        else if (temp.ContainsKey("finished") && (int)temp.GetValue("finished") == 2 && Interlocked.Exchange(ref stateValue, 2) != 2)
                         {
-                            stateValue = 2;
                             OnState?.Invoke("State", 3, 0);
                         }
                         else if (!temp.ContainsKey("finished"))

@@ -179,8 +179,8 @@ namespace IxviNo {
             // Items were added as boxed ints, so the cast holds.
             PageSize = (int)toolStripComboBox2.SelectedItem;
             // View is null only during construction; see the selection at the end of the size
-            // setup.
-            if (View != null) ShowGui(false, null, "无");
+            // setup. The page list is rebuilt for the new size, starting again at the first page.
+            if (View != null) ShowGui(true, null, "无");
         }
         private void toolStripButton1_Click(object sender, EventArgs e) {
             if (toolStripComboBox1.Items.Count > 0) toolStripComboBox1.SelectedIndex = 0;
@@ -249,7 +249,7 @@ namespace IxviNo {
         }
 
         public void Dispose() {
-
+            View.ColumnHeaderMouseClick -= ViewColumnHeaderMouseClick;
         }
     }
 }

@@ -76,6 +76,7 @@ namespace IxviNo {
                     // The sheds below use this entity's Id as their PastureId, so the save must
                     // assign the Id to a new pasture.
                     DBService.SaveOne(entity);
+                    pastures.Add(entity);
                     have = true;
                 }
 

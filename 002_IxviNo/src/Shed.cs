@@ -110,6 +110,7 @@ namespace IxviNo {
                         PastureId = pasture.Id
                     };
                     DBService.SaveOne(shedEntity);
+                    shedEntities.Add(shedEntity);
                     have = true;
                 }
             }

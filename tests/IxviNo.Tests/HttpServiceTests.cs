@@ -20,6 +20,7 @@ namespace IxviNo.Tests
 
             result = Call("State", new { deviceId = "PDA1", serverSyncId = 1, mobileSyncId = 6, finished = 1 });
             Assert.True((bool)result["busy"]);
+            Assert.Equal(6, (int)result["mobileSyncId"]);
             var device = DBService.FindAll<DeviceEntity>().Single();
             Assert.Equal(6, device.MobileSyncId);
             Assert.Equal(0, device.ServerSyncId);
@@ -55,6 +56,11 @@ namespace IxviNo.Tests
             Assert.Equal(new[] { "西门塔尔", "安格斯" }, DBService.FindAll<AnimalTypeEntity>().Select(t => t.Name));
             Assert.Equal(4, DBService.FindAll<DeviceEntity>().Single(d => d.Id == "PDA2").ServerSyncId);
             Assert.Equal(1, DBService.FindAll<DeviceEntity>().Single(d => d.Id == "PDA1").ServerSyncId);
+
+            // A new pasture listed twice is added once, with its shed once.
+            var twice = new { name = "西区牧场", sheds = new[] { new { name = "B1" } } };
+            Call("UploadConfig", new { deviceId = "PDA1", serverSyncId = 1, mobileSyncId = 5, pastures = new[] { twice, twice }, taskTypes = new object[0], styles = new object[0] });
+            Assert.Equal(new[] { "B1" }, DBService.FindAll<ViewShedPastureEntity>().Where(s => s.PastureName == "西区牧场").Select(s => s.Name));
         }
 
         [Fact]

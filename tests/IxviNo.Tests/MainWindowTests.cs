@@ -58,6 +58,9 @@ namespace IxviNo.Tests
         public void DeviceRowOpensATabWithTheDevicesBindings()
         {
             DBService.SaveOne(new DeviceEntity { Id = "PDA1", DeviceType = "PDA" });
+            var taskType = new TaskTypeEntity { Name = "测温" };
+            DBService.SaveOne(taskType);
+            DBService.SaveOne(new DeviceTaskTypeEntity { Id = new DeviceTaskTypePKCompositeId { TaskTypeId = taskType.Id, DeviceId = "PDA1" } });
             foreach (var (device, shortId) in new[] { ("PDA1", "1001"), ("PDA1", "1002"), ("PDA2", "1003") })
             {
                 var animal = new AnimalEntity { ShortId = shortId, Pid = "P" + shortId, CreateTime = "2026-01-01T00:00:00Z" };
@@ -77,6 +80,27 @@ namespace IxviNo.Tests
                 Assert.Equal("PDA1", page.Tag);
                 var bindings = (DataGridView)page.Controls["ViewBindingPDA1"];
                 Assert.Equal(new[] { "1001", "1002" }, bindings.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));
+                var task = (DeviceTaskType)((DataGridView)page.Controls["ViewDeviceTaskPDA1"]).Rows[0].Tag;
+                Assert.Equal(new DeviceTaskTypePKCompositeId { TaskTypeId = taskType.Id, DeviceId = "PDA1" }, task.Entity.Id);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void PageSizeChangedOnTheLastPageShowsTheFirstPage()
+        {
+            for (int i = 0; i < 101; i++)
+                DBService.SaveOne(new AnimalEntity { ShortId = (1000 + i).ToString(), Pid = "P" + i, CreateTime = "2026-01-01T00:00:00Z" });
+            UseFreeApiPort();
+            using (var form = new FormMain())
+            {
+                form.Show();
+                var items = Field<ToolStrip>(form, "StripAnimals").Items;
+                items[4].PerformClick();
+                Assert.Equal("101-101/共 101 个", items[5].Text);
+                ((ToolStripComboBox)items[8]).SelectedItem = 150;
+                Assert.Equal("1-101/共 101 个", items[5].Text);
+                Assert.Equal(101, Field<DataGridView>(form, "ViewAnimals").Rows.Count);
                 form.Close();
             }
         }

@@ -103,6 +103,14 @@ namespace IxviNo.Tests
                 var sent = (JArray)Pump(() => Call("DownloadAnimals", new { deviceId = "PDA1" }))["animals"];
                 Assert.Equal(new[] { "1001" }, sent.Select(a => (string)a["shortId"]));
                 Assert.Equal("E9", (string)sent[0]["eid"]);
+                Assert.False(Field<Panel>(form, "PanelDeviceAnimal").Enabled);
+
+                // The next round reaches the download list with its buttons usable again.
+                Pump(() => Call("State", new { deviceId = "PDA1", serverSyncId = 1, mobileSyncId = 5, finished = 2 }));
+                Pump(() => Call("State", new { deviceId = "PDA1", serverSyncId = 1, mobileSyncId = 5, finished = 1 }));
+                Assert.Empty(Click(form, "BtnNext_Click"));
+                Assert.Empty(Click(form, "BtnNext_Click"));
+                Assert.True(Field<Panel>(form, "PanelDeviceAnimal").Enabled);
                 form.Close();
             }
         }
