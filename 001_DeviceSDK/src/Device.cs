@@ -68,7 +68,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 4)
             {
-                throw new DeviceException(0x0210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             return Assistant.ToHexString(oResponse.Params, 0, 4);
         }
@@ -88,7 +88,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 4)
             {
-                throw new DeviceException(0x210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             // The four bytes are printed in reverse order, so a reply of 78 56 34 12 reads
             // "12345678".
@@ -111,7 +111,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 4)
             {
-                throw new DeviceException(0x210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             // The state is read as a 32-bit integer from the first 4 reply bytes.
             return Assistant.ToInt32(oResponse.Params, 0, true);
@@ -132,7 +132,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 2)
             {
-                throw new DeviceException(0x210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             return Assistant.ToHexString(oResponse.Params, 0, 2);
         }
@@ -153,7 +153,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 2)
             {
-                throw new DeviceException(0x210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             // Two bytes are shown as major.minor in hex; for example, 01 0A gives "01.0A".
             return String.Format("{0:X2}.{1:X2}", oResponse.Params[0], oResponse.Params[1]);
@@ -198,7 +198,7 @@ namespace DeviceSDK
             // The vendor code needs at least 2 bytes, and only those 2 are shown as hex.
             if (oResponse.ParamsLen < 2)
             {
-                throw new DeviceException(0x0210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             return Assistant.ToHexString(oResponse.Params, 0, 2);
         }
@@ -216,7 +216,7 @@ namespace DeviceSDK
             // The authorisation count is a single byte, so it ranges from 0 to 255.
             if (oResponse.ParamsLen < 1)
             {
-                throw new DeviceException(0x0210);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_PACKET);
             }
             return oResponse.Params[0];
         }
@@ -246,11 +246,11 @@ namespace DeviceSDK
             // The device must echo the item bytes exactly. A reply of a different length, or any
             // differing byte, is reported as 0x0221.
             if (authItem1.Length != oResponse.Params.Length)
-                throw new DeviceException(0x0221);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_FAILED);
             for (int i = 0; i < authItem1.Length; ++i)
             {
                 if (authItem1[i] != oResponse.Params[i])
-                    throw new DeviceException(0x0221);
+                    throw new DeviceException(DeviceException.ERRCODE_FUNCTION_FAILED);
 
             }
 
@@ -305,7 +305,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 4)
             {
-                throw new DeviceException(0x0211);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // This sum assembles a little-endian 32-bit value from Params[0..3]; for example,
             // bytes 78 56 34 12 give 0x12345678.
@@ -371,7 +371,7 @@ namespace DeviceSDK
             // If parameters Length is error, then throw exception
             if (oResponse.ParamsLen < 6)
             {
-                throw new DeviceException(0x0211);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
 
             DateTime dt;
@@ -422,7 +422,7 @@ namespace DeviceSDK
             // copied into the caller's buffer.
             if (oResponse.ParamsLen < nLen)
             {
-                throw new DeviceException(0x0211);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // oDataBuff must hold nOffeset + nLen bytes, or Array.Copy throws ArgumentException.
             Array.Copy(oResponse.Params, 0, oDataBuff, nOffeset, nLen);

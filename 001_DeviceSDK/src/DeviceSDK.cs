@@ -31,7 +31,7 @@ namespace DeviceSDK
             // status and length header.
             if (oPackets.Count == 0 || oPackets[0].ParamsLen < 4)
             {
-                throw new DeviceException(514);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_RECV);
             }
 
             Response oRep = new Response();
@@ -107,7 +107,7 @@ namespace DeviceSDK
             // the CRC byte.
             if (nMaxLen < ((oDataBuff[3 + iIndex]) + 5))
             {
-                throw new DeviceException(522);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_PACKET);
             }
 
             Ctl = oDataBuff[iIndex];
@@ -129,7 +129,7 @@ namespace DeviceSDK
             // The CRC8 uses seed 0xFF over the header and parameters; a mismatch throws 523.
             if (oDataBuff[iIndex + 4 + ParamsLen] != Miscellaneous.Assistant.GetCrc8(0xFF, oDataBuff, iIndex, 4 + ParamsLen))
             {
-                throw new DeviceException(523);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_CRC);
             }
         }
         public int ToBytes(byte[] oDataBuff, int iIndex)
@@ -327,7 +327,7 @@ namespace DeviceSDK
         {
             if (!this.Port.IsOpen)
             {
-                throw new DeviceException(513);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
             }
 
             try

@@ -94,7 +94,7 @@ namespace DeviceSDK
             }
             else
             {
-                if (response.ParamsLen < 6) throw new DeviceException(0x0211);
+                if (response.ParamsLen < 6) throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 
                 Array.Copy(response.Params, 0, oUID, 0, 6);
 
@@ -201,7 +201,7 @@ namespace DeviceSDK
             }
             else
             {
-                if (response.ParamsLen < 6) throw new DeviceException(0x0211);
+                if (response.ParamsLen < 6) throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 
                 byte[] oUID = new byte[6];
                 Array.Copy(response.Params, oUID, 6);
@@ -238,7 +238,7 @@ namespace DeviceSDK
             }
             else
             {
-                if (response.ParamsLen < 6) throw new DeviceException(0x0211);
+                if (response.ParamsLen < 6) throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 
                 byte[] oUID = new byte[6];
                 Array.Copy(response.Params, oUID, 6);
@@ -406,7 +406,7 @@ namespace DeviceSDK
         /// </summary>
         public bool ReadBlocks(byte nSlot, byte nBlock, byte nBlockCount, byte[] oDataBuff, int nIndex, byte[] oUID)
         {
-            if (nBlockCount == 0 || nBlockCount > 8) throw new DeviceException(0x0220);
+            if (nBlockCount == 0 || nBlockCount > 8) throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
 
             Command command = new Command(0x11, 0x04, 12);
 
@@ -432,7 +432,7 @@ namespace DeviceSDK
             }
             else
             {
-                if (response.ParamsLen < nBlockCount * 4) throw new DeviceException(0x0211);
+                if (response.ParamsLen < nBlockCount * 4) throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
 
                 Array.Copy(response.Params, 0, oDataBuff, nIndex, nBlockCount * 4);
 
@@ -549,7 +549,7 @@ namespace DeviceSDK
 
             if (oBuffer[0] != bytConfig)
             {
-                m_iErrorCode = 0x0300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 
                 return false;
             }
@@ -603,7 +603,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(oBuffer, 0, oFDXBuffer, 0, 16))
             {
-                m_iErrorCode = 0x0300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 
                 return false;
             }
@@ -742,7 +742,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(oFDX, nIndex, oBuffer, 0, 16))
             {
-                m_iErrorCode = 0x0300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 
                 return false;
             }
@@ -811,7 +811,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(oFDX, 0, oBuffer, 0, 16))
             {
-                m_iErrorCode = 0x0300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 
                 return false;
             }
@@ -846,7 +846,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(oFDX, 0, oBuffer, 0, 16))
             {
-                m_iErrorCode = 0x0300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 
                 return false;
             }
@@ -886,7 +886,7 @@ namespace DeviceSDK
 
             if (!Assistant.IsEqual(oBuffer, 0, oFDXBuffer, 0, 16))
             {
-                m_iErrorCode = 0x0300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 
                 return false;
             }

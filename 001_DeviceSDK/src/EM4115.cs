@@ -279,7 +279,7 @@ namespace DeviceSDK
             // A success reply shorter than four bytes throws DeviceException instead of returning
             // false.
             if (oRsp.ParamsLen < 4)
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             Array.Copy(oRsp.Params, 0, DataBuff, nIndex, 4);
             return true;
         }
@@ -309,7 +309,7 @@ namespace DeviceSDK
                 return false;
             }
             if (oRsp.ParamsLen < 4)
-                throw new DeviceException((int)DeviceException.ERRCODE_PROTOCOL_RSP);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             // Little-endian: bytes 8F 00 02 00 give 0x0002008F.
             val = ((uint)oRsp.Params[0])
                     + ((uint)oRsp.Params[1]) * 256
@@ -458,7 +458,7 @@ namespace DeviceSDK
             // mismatch.
             if (!Miscellaneous.Assistant.IsEqual(read, 0, data, 0, 16))
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             return true;
@@ -584,7 +584,7 @@ namespace DeviceSDK
                 return false;
             if (Miscellaneous.Assistant.IsEqual(read, 0, data, 0, 16) == false)
             {
-                m_iErrorCode = (int)DeviceException.ERRCODE_LF_UNKNOWN;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

@@ -398,7 +398,7 @@ namespace DeviceSDK
             // so callers that test only the bool result can still see an exception.
             if (rst.ParamsLen < 4)
             {
-                throw new DeviceException(0x211);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // DataBuff needs room for four bytes starting at nIndex.
             Array.Copy(rst.Params, 0, DataBuff, nIndex, 4);
@@ -431,7 +431,7 @@ namespace DeviceSDK
             }
             if (rst.ParamsLen < 4)
             {
-                throw new DeviceException(0x211);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             // The four bytes are assembled little-endian. For example 0x8F,0x00,0x02,0x00 gives
             // 0x0002008F.
@@ -589,7 +589,7 @@ namespace DeviceSDK
             }
             if (!Assistant.IsEqual(Rdata, 0, data, 0, 16))
             {
-                m_iErrorCode = 0x300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -842,7 +842,7 @@ namespace DeviceSDK
             }
             if (!Assistant.IsEqual(Rdata, 0, data, 0, 16))
             {
-                m_iErrorCode = 0x300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
             if (bConfig)
@@ -929,7 +929,7 @@ namespace DeviceSDK
                 if (!ReadPage(nSlot, 0x05, Rkey1, 0)) return false;
                 if (!Assistant.IsEqual(Rkey1, 0, key, 0, 4))
                 {
-                    m_iErrorCode = 0x300;
+                    m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                     return false;
                 }
             }
@@ -942,7 +942,7 @@ namespace DeviceSDK
                 if (!ReadPage(nSlot, 0x06, Rkey2, 0)) return false;
                 if (!Assistant.IsEqual(Rkey2, 0, key, 4, 2))
                 {
-                    m_iErrorCode = 0x300;
+                    m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                     return false;
                 }
             }
@@ -953,7 +953,7 @@ namespace DeviceSDK
                 if (!ReadPage(nSlot, 0x07, Rkey3, 0)) return false;
                 if (!Assistant.IsEqual(Rkey3, 0, key, 6, 2))
                 {
-                    m_iErrorCode = 0x300;
+                    m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                     return false;
                 }
             }
@@ -1085,7 +1085,7 @@ namespace DeviceSDK
             }
             if (!Assistant.IsEqual(Rdata, 0, data, 0, 16))
             {
-                m_iErrorCode = 0x300;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

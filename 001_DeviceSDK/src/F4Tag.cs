@@ -46,7 +46,7 @@ namespace DeviceSDK
 
             if (oResp.ParamsLen < 4)
             {
-                throw new DeviceException(529);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(oResp.Params, 0, DataBuff, nIndex, 4);
 
@@ -72,7 +72,7 @@ namespace DeviceSDK
 
             if (oResp.ParamsLen < 4)
             {
-                throw new DeviceException(529);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(oResp.Params, 0, DataBuff, nIndex, 4);
 

@@ -86,7 +86,7 @@ namespace DeviceSDK
             // instead of being returned as a false result.
             if (oResponse.ParamsLen < 6)
             {
-                throw new DeviceException(529);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
 
             byte[] result = new byte[6];
@@ -213,7 +213,7 @@ namespace DeviceSDK
             // blocks need 12 bytes of room in oDataBuff from nIndex.
             if (nBlockCount == 0 || nBlockCount > 8)
             {
-                throw new DeviceException(544);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
             Command oCommand = new Command(0x11, 0x04, 0x0C);
@@ -233,7 +233,7 @@ namespace DeviceSDK
 
             if (oResponse.ParamsLen < nBlockCount * 4)
             {
-                throw new DeviceException(529);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
             Array.Copy(oResponse.Params, 0, oDataBuff, nIndex, nBlockCount * 4);
 
@@ -291,7 +291,7 @@ namespace DeviceSDK
             // error 768, the same code CheckFDXB and FormatFDXB use.
             if (!buff.IsEqual(0, oFDXB, 0, 16))
             {
-                m_iErrorCode = 768;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -377,7 +377,7 @@ namespace DeviceSDK
             // they match.
             if (!oFDX.IsEqual(nIndex, oBuffer, 0, 16))
             {
-                m_iErrorCode = 768;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 
@@ -412,7 +412,7 @@ namespace DeviceSDK
 
             if (!buff.IsEqual(0, oFDXB, 0, 16))
             {
-                m_iErrorCode = 768;
+                m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
                 return false;
             }
 

@@ -236,7 +236,7 @@ namespace DeviceSDK
 			// The reply carries 4 UID bytes followed by 4 configuration bytes, and any further
 			// bytes are ignored.
 			if (oResp.ParamsLen < 8)
-				throw new DeviceException(529);	
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);	
 		
 			m_uid = new byte[4];
 			System.Array.Copy(oResp.Params,	0,	m_uid,	0,	4);
@@ -299,7 +299,7 @@ namespace DeviceSDK
 				return null;
 			}
 			if (oResp.ParamsLen < 4)
-				throw new DeviceException(529);	
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);	
 
 			// Only the first 4 reply bytes are returned.
 			byte[] data = new byte[4];
@@ -337,7 +337,7 @@ namespace DeviceSDK
 				return false;
 			}
 			if (oResp.ParamsLen < 4)
-				throw new DeviceException(529);	
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);	
 		
 			System.Array.Copy(oResp.Params,	0,	DataBuff,	nIndex,		4);
 
@@ -421,7 +421,7 @@ namespace DeviceSDK
 				return false;
 			}
 			if (oResp.ParamsLen < 16)
-				throw new DeviceException(529);	
+				throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);	
 		
 			System.Array.Copy(oResp.Params,	0,	DataBuff,	nIndex,		16);
 
@@ -557,7 +557,7 @@ namespace DeviceSDK
 				// The lock bit is set but the code differs, so no write is tried. For example, a
 				// stored 0x0A against a requested 0x48 ends here. 768 marks a mismatch throughout
 				// this class.
-				m_iErrorCode = 768;
+				m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 				return false;
 			}
 			
@@ -575,7 +575,7 @@ namespace DeviceSDK
 			if (pageData[1] == bytConfig) return true;
 			else 
 			{
-				m_iErrorCode = 768;
+				m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 				return false;
 			}	
 		}
@@ -625,7 +625,7 @@ namespace DeviceSDK
 			if (!Assistant.IsEqual(readBuff,0,pageData,0,16))
 			{
 				// Reached when the block still differs after the write.
-				m_iErrorCode = 768;
+				m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 				return false;
 			}		
 
@@ -670,7 +670,7 @@ namespace DeviceSDK
 			//若仍然不等则返回假
 			if (!Assistant.IsEqual(readBuff,0,pageData,0,16))
 			{
-				m_iErrorCode = 768;
+				m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 				return false;
 			}		
 
@@ -705,7 +705,7 @@ namespace DeviceSDK
 			//与预期值比较,若不等则返回假
 			if (!Assistant.IsEqual(readBuff,0,pageData,0,16))
 			{
-				m_iErrorCode = 768;
+				m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 				return false;
 			}
 
@@ -753,7 +753,7 @@ namespace DeviceSDK
 			if (!ReadBlock(nSlot,1,readBuff,0)) return false;
 			if (!Assistant.IsEqual(readBuff,0,pageData,0,16))
 			{
-				m_iErrorCode = 768;
+				m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 				return false;
 			} 
 
@@ -994,7 +994,7 @@ namespace DeviceSDK
 					return false;
 				if (!Assistant.IsEqual(readBuff,0,pageData,0,4))
 				{
-					m_iErrorCode = 768;
+					m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 					return false;
 				}
 			}
@@ -1006,7 +1006,7 @@ namespace DeviceSDK
 					return false;
 				if (!Assistant.IsEqual(readBuff,4,pageData,4,4))
 				{
-					m_iErrorCode = 768;
+					m_iErrorCode = DeviceException.ERRCODE_LF_UNKNOWN;
 					return false;
 				}
 			}	

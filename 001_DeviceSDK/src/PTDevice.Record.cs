@@ -58,7 +58,7 @@ namespace DeviceSDK
             // both are rejected with error 544 before reaching the device.
             if( iCount <= 0 )
             {
-                throw new DeviceException(544);
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
             _ClearRecords(iCount);
         }
@@ -85,7 +85,7 @@ namespace DeviceSDK
             // it also carries a device error.
             if( oRsp.ParamsLen < 4 )
             {
-                throw new DeviceException(529);
+                throw new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP);
             }
 
             if( oRsp.ErrorCode != 0 )

@@ -164,7 +164,7 @@ namespace DeviceSDK
                 // with the monitor for the same bytes, so commands fail with error 524.
                 if( m_oMonitor!=null && m_oMonitor.IsAlive )
                 {
-                    throw new DeviceException(524);
+                    throw new DeviceException(DeviceException.ERRCODE_COMM_THREAD);
                 }
 
                 return base.ExecuteCmd(oCmd);

@@ -41,11 +41,11 @@ namespace DeviceSDK {
         public SerialPort(string strPortName) {
             //check the specified port name
             if (strPortName.Length <= 3)
-                throw new DeviceException(0x220);	//'Invalid port name'			
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);	//'Invalid port name'			
 
             //check there is COM, follow the format com#
             if (strPortName.ToUpper().Substring(0, 3) != "COM" && !strPortName.ToUpper().StartsWith("\\\\.\\COM"))
-                throw new DeviceException(0x220);	//'Invalid port name'		
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);	//'Invalid port name'		
             // A plain name gets the \\.\ device prefix, which Win32 needs for COM10 and above, so
             // "com12" becomes "\\.\COM12". A name already prefixed is only upper-cased.
             if (strPortName.ToUpper().Substring(0, 3) == "COM")
@@ -60,11 +60,11 @@ namespace DeviceSDK {
         public SerialPort(string strPortName, string strParams) {
             //check the specified port name
             if (strPortName.Length <= 3)
-                throw new DeviceException(0x220);	//'Invalid port name'			
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);	//'Invalid port name'			
 
             //check there is COM, follow the format com#
             if (strPortName.ToUpper().Substring(0, 3) != "COM" && !strPortName.ToUpper().StartsWith("\\\\.\\COM"))
-                throw new DeviceException(0x220);	//'Invalid port name'		
+                throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);	//'Invalid port name'		
             if (strPortName.ToUpper().Substring(0, 3) == "COM")
                 m_strPort = "\\\\.\\" + strPortName.ToUpper();	//strip off the com
             else
@@ -242,7 +242,7 @@ namespace DeviceSDK {
         }
         public void Clear() {
             if (!this.IsOpen)
-                throw new DeviceException(513);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
 
             // Aborts pending reads and writes and drops both buffers.
             Win32SDK.PurgeComm (m_hPort, Win32SDK.PURGE_RXABORT | Win32SDK.PURGE_TXABORT | Win32SDK.PURGE_RXCLEAR | Win32SDK.PURGE_TXCLEAR);
@@ -251,7 +251,7 @@ namespace DeviceSDK {
         //simple write and read operations
         public int ReadByte() {
             if (!this.IsOpen)
-                throw new DeviceException(513);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);
 
             //process the received data
             Byte[] buffer = new Byte[1];
@@ -299,7 +299,7 @@ namespace DeviceSDK {
         public void WriteBytes(byte[] arrBytes) {
             // if not open, raise exception
             if (!this.IsOpen)
-                throw new DeviceException(513);  //port not open
+                throw new DeviceException(DeviceException.ERRCODE_COMM_OPEN);  //port not open
 
             //write the data
             uint bytes_written = 0;
@@ -307,7 +307,7 @@ namespace DeviceSDK {
             if (!Win32SDK.WriteFile (m_hPort, arrBytes, (uint)(arrBytes.Length), out bytes_written, System.IntPtr.Zero)
                 || (bytes_written != (uint)(arrBytes.Length))) {
                 //write failed or incomplete
-                throw new DeviceException(515);
+                throw new DeviceException(DeviceException.ERRCODE_COMM_SEND);
             }
         }
         public void WriteBytes(byte[] buffer, int nOffset, int nCount) {
@@ -381,7 +381,7 @@ namespace DeviceSDK {
                 //check for end of incoming bytes
                 if (nval < 0) {
                     if ((uint)(System.Environment.TickCount - nStart) >= m_nTimeout)
-                        throw new DeviceException(514);	//receive timeout
+                        throw new DeviceException(DeviceException.ERRCODE_COMM_RECV);	//receive timeout
                     System.Threading.Thread.Sleep (10);
                     continue;
                 }
@@ -398,7 +398,7 @@ namespace DeviceSDK {
                 if (nval == 0x17) {
                     // An empty frame throws 522.
                     if (m_BytesReceived == 0) {
-                        throw new DeviceException(522);
+                        throw new DeviceException(DeviceException.ERRCODE_COMM_PACKET);
                     }
 
                     //return the newly received packet
@@ -416,7 +416,7 @@ namespace DeviceSDK {
                 //check for too many bytes
                 if (m_BytesReceived >= (256 - 4)) {
                     // At most 252 bytes, address included, are accepted per frame.
-                    throw new DeviceException(522);
+                    throw new DeviceException(DeviceException.ERRCODE_COMM_PACKET);
                 }
 
                 //we got a byte, add to the buffer
@@ -429,7 +429,7 @@ namespace DeviceSDK {
                 }
                 else {
                     // A data byte arriving before any 0x1A throws 522.
-                    throw new DeviceException(522);
+                    throw new DeviceException(DeviceException.ERRCODE_COMM_PACKET);
                 }
                 m_BytesReceived++;
                 m_STXETXMode = 0x41;

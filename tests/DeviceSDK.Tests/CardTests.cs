@@ -138,15 +138,15 @@ namespace DeviceSDK.Tests
             port.Reply(0);
             port.Reply(0, new byte[16]);
             Assert.False(tag.ChangeFDXB(Aid));
-            Assert.Equal(768, tag.ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_LF_UNKNOWN, tag.ErrorCode);
             port.Reply(0, 0, 0x02, 0, 0);
             Assert.False(tag.WriteConfig(0x48));
-            Assert.Equal(768, tag.ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_LF_UNKNOWN, tag.ErrorCode);
             port.Reply(0x0305);
             Assert.False(tag.WritePage(4, new byte[4], 0));
             Assert.Equal(0x0305, tag.ErrorCode);
             port.Reply(0, 1, 2);
-            Assert.Equal(529, Assert.Throws<DeviceException>(() => tag.ReadPage(4, new byte[4], 0)).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_PROTOCOL_RSP, Assert.Throws<DeviceException>(() => tag.ReadPage(4, new byte[4], 0)).ErrorCode);
         }
 
         [Fact]

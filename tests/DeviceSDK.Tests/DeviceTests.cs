@@ -87,7 +87,7 @@ namespace DeviceSDK.Tests
             var device = new Device(port);
             device.Open();
             port.Reply(0, 0xAB, 0xCE);
-            Assert.Equal(0x0221, Assert.Throws<DeviceException>(() => device.AddAuthItem(0, "2008", "ABCD")).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_FUNCTION_FAILED, Assert.Throws<DeviceException>(() => device.AddAuthItem(0, "2008", "ABCD")).ErrorCode);
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace DeviceSDK.Tests
             Assert.True(tag.Reset());
             Assert.Equal(new byte[] { 0x06, 0x07, 0x08, 0x09 }, Enumerable.Range(4, 4).Select(i => Sent(i)[2]));
             port.Reply(0, 1, 2);
-            Assert.Equal(0x0211, Assert.Throws<DeviceException>(() => tag.ReadUIDInReady()).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_PROTOCOL_RSP, Assert.Throws<DeviceException>(() => tag.ReadUIDInReady()).ErrorCode);
         }
 
         [Fact]
@@ -183,8 +183,8 @@ namespace DeviceSDK.Tests
             Assert.True(tag.CheckFDXB(Aid));
             for (int i = 0; i < 4; i++) port.Reply(0, 0, 0, 0, 0);
             Assert.False(tag.CheckFDXB(Aid));
-            Assert.Equal(768, tag.ErrorCode);
-            Assert.Equal(544, Assert.Throws<DeviceException>(() => tag.ReadBlocks(0, 0, data, 0)).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_LF_UNKNOWN, tag.ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_FUNCTION_PARAM, Assert.Throws<DeviceException>(() => tag.ReadBlocks(0, 0, data, 0)).ErrorCode);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace DeviceSDK.Tests
             Assert.True(back.IsLastPacket());
 
             bytes[7] ^= 0x01;
-            Assert.Equal(523, Assert.Throws<DeviceException>(() => new FVPacket(bytes, 0, 8)).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_COMM_CRC, Assert.Throws<DeviceException>(() => new FVPacket(bytes, 0, 8)).ErrorCode);
         }
 
         [Fact]
@@ -37,7 +37,7 @@ namespace DeviceSDK.Tests
             var rsp = Response.CreateFromPackets(new List<FVPacket> { first, second });
             Assert.Equal(261, rsp.ErrorCode);
             Assert.Equal(new byte[] { 0xAA, 0xBB, 0xCC, 0xDD }, rsp.Params);
-            Assert.Equal(514, Assert.Throws<DeviceException>(() => Response.CreateFromPackets(new List<FVPacket>())).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_COMM_RECV, Assert.Throws<DeviceException>(() => Response.CreateFromPackets(new List<FVPacket>())).ErrorCode);
         }
 
         [Fact]
@@ -80,10 +80,10 @@ namespace DeviceSDK.Tests
             port.Reply(0x0305);
             Assert.Equal(0x0305, Assert.Throws<DeviceException>(() => device.GetDeviceAddr()).ErrorCode);
             port.Reply(0, 1, 2);
-            Assert.Equal(0x0210, Assert.Throws<DeviceException>(() => device.GetDeviceAddr()).ErrorCode);
+            Assert.Equal(DeviceException.ERRCODE_PROTOCOL_PACKET, Assert.Throws<DeviceException>(() => device.GetDeviceAddr()).ErrorCode);
             port.Reply(0, 1, 2, 3);
-            Assert.Equal(0x0211, Assert.Throws<DeviceException>(() => device.ReadData(0, 4)).ErrorCode);
-            Assert.Equal("Error Code is 0211", new DeviceException(0x0211).ToString());
+            Assert.Equal(DeviceException.ERRCODE_PROTOCOL_RSP, Assert.Throws<DeviceException>(() => device.ReadData(0, 4)).ErrorCode);
+            Assert.Equal("Error Code is 0211", new DeviceException(DeviceException.ERRCODE_PROTOCOL_RSP).ToString());
         }
     }
 }
