@@ -36,7 +36,7 @@ namespace DeviceSDK
         /// <returns></returns>
         public bool Reset()
         {
-            Command oCmd = new Command(0x11, 0x04, 0x04);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x04);
             oCmd.Params[0] = INS_ATA5575_RESET;
             oCmd.Params[1] = ICC_TYPE_ATA5575;
             oCmd.Params[2] = 0x00;	//禁用等待卡激活DelayTime参数
@@ -58,7 +58,7 @@ namespace DeviceSDK
         /// <returns></returns>
         public bool Write(byte nAddr, byte nValue)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x06);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x06);
             oCmd.Params[0] = INS_ATA5575_RESET;
             oCmd.Params[1] = ICC_TYPE_ATA5575;
             oCmd.Params[2] = INS_ATA5575_WRITE;
@@ -83,7 +83,7 @@ namespace DeviceSDK
         public bool WriteFdxb(bool lock_flag, byte[] tagData)
         {
             // 0x0f is 15 parameter bytes: four header bytes plus 11 tag bytes at indices 4 to 14.
-            Command oCmd = new Command(0x11, 0x04, 0x0f);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0f);
 
             oCmd.Params[0] = INS_ATA5575_RESET;
             oCmd.Params[1] = ICC_TYPE_ATA5575;
@@ -116,7 +116,7 @@ namespace DeviceSDK
         /// <returns></returns>
         public bool CheckProgramable( out bool programable_flag)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x0f);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0f);
 
             oCmd.Params[0] = INS_ATA5575_RESET;
             oCmd.Params[1] = ICC_TYPE_ATA5575;
@@ -148,7 +148,7 @@ namespace DeviceSDK
         /// <returns></returns>
         public Byte[] ReadId()
         {
-            Command oCmd = new Command(0x11, 0x04, 0x0f);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0f);
 
             oCmd.Params[0] = INS_ATA5575_RESET;
             oCmd.Params[1] = ICC_TYPE_ATA5575;

@@ -73,7 +73,7 @@ namespace DeviceSDK
         /// </summary>
         public bool Inventory(byte flag, byte[] oUID, byte nUIDBits)
         {
-            Command command = new Command(0x11, 0x04, 12);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
 
             command.Params[0] = 0x00;                                  // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -113,7 +113,7 @@ namespace DeviceSDK
 
         public bool Select(byte nSlot, byte[] oUID)
         {
-            Command command = new Command(0x11, 0x04, 12);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -146,7 +146,7 @@ namespace DeviceSDK
         /// </summary>
         public bool StayQuiet(byte[] oUID)
         {
-            Command command = new Command(0x11, 0x04, 12);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
 
             command.Params[0] = 0x00;                                  // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -182,7 +182,7 @@ namespace DeviceSDK
         /// </summary>
         public byte[] ReadUIDInReady()
         {
-            Command command = new Command(0x11, 0x04, 6);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 6);
 
             command.Params[0] = 0x00;                                  // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -221,7 +221,7 @@ namespace DeviceSDK
         /// </summary>
         public byte[] ReadUID(byte nSlot)
         {
-            Command command = new Command(0x11, 0x04, 4);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 4);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -259,7 +259,7 @@ namespace DeviceSDK
 
         public bool WriteBlock(byte nSlot, byte nBlock, byte[] oDataBuff, int nIndex, byte[] oUID)
         {
-            Command command = new Command(0x11, 0x04, 16);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 16);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -310,7 +310,7 @@ namespace DeviceSDK
         /// </summary>
         public bool LockBlock(byte nSlot, byte nBlock, byte[] oUID)
         {
-            Command command = new Command(0x11, 0x04, 12);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -356,7 +356,7 @@ namespace DeviceSDK
         /// </summary>
         public bool Login(byte nSlot, byte[] oPwd, byte[] oUID)
         {
-            Command command = new Command(0x11, 0x04, 16);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 16);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -408,7 +408,7 @@ namespace DeviceSDK
         {
             if (nBlockCount == 0 || nBlockCount > 8) throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
 
-            Command command = new Command(0x11, 0x04, 12);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType
@@ -935,7 +935,7 @@ namespace DeviceSDK
         /// </summary>
         public bool Reset(byte nSlot)
         {
-            Command command = new Command(0x11, 0x04, 4);
+            Command command = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 4);
 
             command.Params[0] = nSlot;                                 // slot
             command.Params[1] = ICC_TYPE;                              // icccType

@@ -51,7 +51,7 @@ namespace DeviceSDK
 
             // Start takes 4 parameters, one more than the other commands, because it adds the RF
             // switch-off flag.
-            cmd = new Command(0x11, 0x05, 0x04);
+            cmd = new Command(CLA_DEV_INTERACTION, LFReader.INS_LF_CARD_ASYNC, 0x04);
             cmd.Params[0] = 0x00;
             cmd.Params[1] = ICC_TYPE_EM4206;
             cmd.Params[2] = INS_EM4206_START;
@@ -83,7 +83,7 @@ namespace DeviceSDK
             Response ret;
 
             // Stop, Clear and GetCount each send only slot 0, the card type and the instruction.
-            cmd = new Command(0x11, 0x05, 0x03);
+            cmd = new Command(CLA_DEV_INTERACTION, LFReader.INS_LF_CARD_ASYNC, 0x03);
             cmd.Params[0] = 0x00;
             cmd.Params[1] = ICC_TYPE_EM4206;
             cmd.Params[2] = INS_EM4206_STOP;
@@ -103,7 +103,7 @@ namespace DeviceSDK
             Command cmd;
             Response ret;
 
-            cmd = new Command(0x11, 0x05, 0x03);
+            cmd = new Command(CLA_DEV_INTERACTION, LFReader.INS_LF_CARD_ASYNC, 0x03);
             cmd.Params[0] = 0x00;
             cmd.Params[1] = ICC_TYPE_EM4206;
             // Clears the tags that have been collected, so the count and indexes used by GetTag
@@ -126,7 +126,7 @@ namespace DeviceSDK
             Command cmd;
             Response ret;
 
-            cmd = new Command(0x11, 0x05, 0x03);
+            cmd = new Command(CLA_DEV_INTERACTION, LFReader.INS_LF_CARD_ASYNC, 0x03);
             cmd.Params[0] = 0x00;
             cmd.Params[1] = ICC_TYPE_EM4206;
             cmd.Params[2] = INS_EM4206_GETCOUNT;
@@ -157,7 +157,7 @@ namespace DeviceSDK
             Command cmd;
             Response ret;
 
-            cmd = new Command(0x11, 0x05, 0x04);
+            cmd = new Command(CLA_DEV_INTERACTION, LFReader.INS_LF_CARD_ASYNC, 0x04);
             cmd.Params[0] = 0x00;
             cmd.Params[1] = ICC_TYPE_EM4206;
             cmd.Params[2] = INS_EM4206_GETTAG;

@@ -235,7 +235,7 @@ namespace DeviceSDK
         public bool Login(byte nSlot, byte[] PassWord)
         {
             // PassWord must hold at least four bytes; only the first four are sent.
-            Command oCmd = new Command(0x11, 0x04, 0x08);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x08);
             oCmd.Params[0] = nSlot;
             oCmd.Params[1] = ICC_TYPE_EM4205;
             oCmd.Params[2] = INS_EM4205_LOGIN;
@@ -260,7 +260,7 @@ namespace DeviceSDK
 
         public bool ReadPage(byte nSlot, byte nPage, byte[] DataBuff, int nIndex)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x08);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x08);
             oCmd.Params[0] = nSlot;
             oCmd.Params[1] = ICC_TYPE_EM4205;
             oCmd.Params[2] = INS_EM4205_READ;
@@ -291,7 +291,7 @@ namespace DeviceSDK
 
         public bool ReadPage(byte nSlot, byte nPage, out uint val)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x08);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x08);
             oCmd.Params[0] = nSlot;
             oCmd.Params[1] = ICC_TYPE_EM4205;
             oCmd.Params[2] = INS_EM4205_READ;
@@ -325,7 +325,7 @@ namespace DeviceSDK
 
         public bool WritePage(byte nSlot, byte nPage, byte[] DataBuff, int nIndex)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x0c);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0c);
             oCmd.Params[0] = nSlot;
             oCmd.Params[1] = ICC_TYPE_EM4205;
             oCmd.Params[2] = INS_EM4205_WRITE;
@@ -365,7 +365,7 @@ namespace DeviceSDK
 
         public bool WritePage(byte nSlot, byte nPage, uint val)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x0c);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0c);
             oCmd.Params[0] = nSlot;
             oCmd.Params[1] = ICC_TYPE_EM4205;
             oCmd.Params[2] = INS_EM4205_WRITE;
@@ -411,7 +411,7 @@ namespace DeviceSDK
 
         public bool Protect(byte nSlot, byte[] DataBuff, int nIndex)
         {
-            Command oCmd = new Command(0x11, 0x04, 0x08);
+            Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x08);
             oCmd.Params[0] = nSlot;
             oCmd.Params[1] = ICC_TYPE_EM4205;
             oCmd.Params[2] = INS_EM4205_PROTECT;
@@ -592,7 +592,7 @@ namespace DeviceSDK
             // fails without setting ErrorCode.
             if (bConfig)
             {
-                uint val =(uint)( EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K);
+                uint val = EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K;
                 uint rsp;
                 if (ReadPage(nSlot, 5, out rsp) == false)
                 {

@@ -27,11 +27,11 @@ namespace DeviceSDK
         /// <summary>
         /// 调制方式
         /// </summary>
-        public const byte IFD_CODER_ERROR    = (byte)0x00; //!< 错误
-        public const byte IFD_CODER_MC       = (byte)0x10; //!< 曼彻斯特调制
-        public const byte IFD_CODER_BC       = (byte)0x20; //!< 密勒（二进制）调制
-        public const byte IFD_CODER_4K       = (byte)0x02; //!< B
-        public const byte IFD_CODER_2K       = (byte)0x01; //!< A
+        public const byte IFD_CODER_ERROR    = 0x00; //!< 错误
+        public const byte IFD_CODER_MC       = 0x10; //!< 曼彻斯特调制
+        public const byte IFD_CODER_BC       = 0x20; //!< 密勒（二进制）调制
+        public const byte IFD_CODER_4K       = 0x02; //!< B
+        public const byte IFD_CODER_2K       = 0x01; //!< A
         
         /// <summary>
         /// EM4205配置参数        
@@ -62,7 +62,7 @@ namespace DeviceSDK
         #endregion
 
         #region 成员变量定义
-        protected byte _encoder = 0x22;
+        protected byte _encoder = IFD_CODER_BC | IFD_CODER_4K;
 
         #endregion
 
@@ -133,8 +133,8 @@ namespace DeviceSDK
         {
             byte[] DataBuff = new byte[4];
 
-            if (encode != 0x22 && encode != 0x11 
-                && encode != 0x12)
+            if (encode != (IFD_CODER_BC | IFD_CODER_4K) && encode != (IFD_CODER_MC | IFD_CODER_2K) 
+                && encode != (IFD_CODER_MC | IFD_CODER_4K))
             {
                 throw new Exception("输入参数异常!");
             }
@@ -150,13 +150,13 @@ namespace DeviceSDK
             }
 
             // Any coder other than 0x22, including 0x12, falls back to 0x22.
-            if (encode == 0x22)
+            if (encode == (IFD_CODER_BC | IFD_CODER_4K))
             {
-                _encoder = 0x11;
+                _encoder = IFD_CODER_MC | IFD_CODER_2K;
             }
             else
             {
-                _encoder = 0x22;
+                _encoder = IFD_CODER_BC | IFD_CODER_4K;
             }
 
             if (ReadPage(nSlot, 0x01, DataBuff, 0) == false)
@@ -166,13 +166,13 @@ namespace DeviceSDK
             // These are the same configuration words that ConfigFDXB (for 0x22) and ConfigPigeon
             // (otherwise) write to page 0x04.
             uint fdxConfig = 0;
-            if (encode == 0x22)
+            if (encode == (IFD_CODER_BC | IFD_CODER_4K))
             {
-                fdxConfig = 131215;
+                fdxConfig = EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K;
             }
             else
             {
-                fdxConfig = 67108959;
+                fdxConfig = EM4205_CONFIG_PIGEON | EM4205_CONFIG_MC | EM4205_CONFIG_2K;
             }
             // The coder is restored to the requested one before writing. Until this point _encoder
             // still holds the fallback coder that just succeeded.
@@ -194,8 +194,8 @@ namespace DeviceSDK
         {
             byte[] DataBuff = new byte[4];
 
-            if (encode != 0x22 && encode != 0x11
-                && encode != 0x12)
+            if (encode != (IFD_CODER_BC | IFD_CODER_4K) && encode != (IFD_CODER_MC | IFD_CODER_2K)
+                && encode != (IFD_CODER_MC | IFD_CODER_4K))
             {
                 throw new Exception("输入参数异常!");
             }
@@ -229,13 +229,13 @@ namespace DeviceSDK
                 {
                     // After the first failed read the loop does not return to the requested coder
                     // until the reconfiguration below, and then it returns at once.
-                    if (encode == 0x22)
+                    if (encode == (IFD_CODER_BC | IFD_CODER_4K))
                     {
-                        _encoder = 0x11;
+                        _encoder = IFD_CODER_MC | IFD_CODER_2K;
                     }
                     else
                     {
-                        _encoder = 0x22;
+                        _encoder = IFD_CODER_BC | IFD_CODER_4K;
                     }
 
                     // A failure here leaves _encoder on the fallback coder, so the next pass of
@@ -245,13 +245,13 @@ namespace DeviceSDK
                         repeat = 0;
                         continue;
                     }
-                    if (encode == 0x22)
+                    if (encode == (IFD_CODER_BC | IFD_CODER_4K))
                     {
-                        fdxConfig = 131215;
+                        fdxConfig = EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K;
                     }
                     else
                     {
-                        fdxConfig = 67108959;
+                        fdxConfig = EM4205_CONFIG_PIGEON | EM4205_CONFIG_MC | EM4205_CONFIG_2K;
                     }
                     _encoder = encode;
                     if (WritePage(nSlot, 0x04, fdxConfig) == true)
@@ -276,8 +276,8 @@ namespace DeviceSDK
             var DataBufa = new byte[4];
             var DataBufb = new byte[4];
 
-            if (encode != 0x22 && encode != 0x11
-                && encode != 0x12)
+            if (encode != (IFD_CODER_BC | IFD_CODER_4K) && encode != (IFD_CODER_MC | IFD_CODER_2K)
+                && encode != (IFD_CODER_MC | IFD_CODER_4K))
             {
                 throw new Exception("输入参数异常!");
             }
@@ -298,26 +298,26 @@ namespace DeviceSDK
             }
             else
             {
-                if (encode == 0x22)
+                if (encode == (IFD_CODER_BC | IFD_CODER_4K))
                 {
-                    _encoder = 0x11;
+                    _encoder = IFD_CODER_MC | IFD_CODER_2K;
                 }
                 else
                 {
-                    _encoder = 0x22;
+                    _encoder = IFD_CODER_BC | IFD_CODER_4K;
                 }
 
                 if (ReadPage(nSlot, 0x01, DataBufa, 0) == false)
                 {
                     return null;
                 }
-                if (encode == 0x22)
+                if (encode == (IFD_CODER_BC | IFD_CODER_4K))
                 {
-                    fdxConfig = 131215;
+                    fdxConfig = EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K;
                 }
                 else
                 {
-                    fdxConfig = 67108959;
+                    fdxConfig = EM4205_CONFIG_PIGEON | EM4205_CONFIG_MC | EM4205_CONFIG_2K;
                 }
                 _encoder = encode;
                 if (WritePage(nSlot, 0x04, fdxConfig) == true)
@@ -341,8 +341,8 @@ namespace DeviceSDK
         {
             // The command is built as slot, tag type, instruction and coder, followed by four
             // password bytes. PassWord must hold at least four bytes.
-            Command ins = new Command(17, 4, 8);
-            ins.Params[0] = (byte)nSlot;
+            Command ins = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
+            ins.Params[0] = nSlot;
             ins.Params[1] = ICC_TYPE_EM4205;
             ins.Params[2] = INS_EM4205_LOGIN;
             ins.Params[3] = _encoder;            
@@ -378,8 +378,8 @@ namespace DeviceSDK
         {
             
             // The layout is slot, type, READ instruction, coder, page, and three zero bytes.
-            Command ins = new Command(17, 4, 8);
-            ins.Params[0] = (byte)nSlot;
+            Command ins = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
+            ins.Params[0] = nSlot;
             ins.Params[1] = ICC_TYPE_EM4205;
             ins.Params[2] = INS_EM4205_READ;
             ins.Params[3] = _encoder;
@@ -412,8 +412,8 @@ namespace DeviceSDK
 
         public bool ReadPage(byte nSlot, byte nPage, out uint val)
         {
-            Command ins = new Command(17, 4, 8);
-            ins.Params[0] = (byte)nSlot;
+            Command ins = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
+            ins.Params[0] = nSlot;
             ins.Params[1] = ICC_TYPE_EM4205;
             ins.Params[2] = INS_EM4205_READ;
             ins.Params[3] = _encoder;
@@ -453,8 +453,8 @@ namespace DeviceSDK
         {
             // The write command carries 12 parameter bytes: the 8-byte header as for a read, then
             // four data bytes.
-            Command ins = new Command(17, 4, 12);
-            ins.Params[0] = (byte)nSlot;
+            Command ins = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
+            ins.Params[0] = nSlot;
             ins.Params[1] = ICC_TYPE_EM4205;
             ins.Params[2] = INS_EM4205_WRITE;
             ins.Params[3] = _encoder;
@@ -483,8 +483,8 @@ namespace DeviceSDK
 
         public bool WritePage(byte nSlot, byte nPage, uint val)
         {
-            Command ins = new Command(17, 4, 12);
-            ins.Params[0] = (byte)nSlot;
+            Command ins = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
+            ins.Params[0] = nSlot;
             ins.Params[1] = ICC_TYPE_EM4205;
             ins.Params[2] = INS_EM4205_WRITE;
             ins.Params[3] = _encoder;
@@ -531,8 +531,8 @@ namespace DeviceSDK
         {
             // The four-byte key is sent after the header. FuseFDXB and FusePigeon build it as a
             // little-endian uint.
-            Command ins = new Command(17, 4, 8);
-            ins.Params[0] = (byte)nSlot;
+            Command ins = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
+            ins.Params[0] = nSlot;
             ins.Params[1] = ICC_TYPE_EM4205;
             ins.Params[2] = INS_EM4205_PROTECT;
             ins.Params[3] = _encoder;
@@ -672,7 +672,7 @@ namespace DeviceSDK
         {
             // This configuration word is also the one CheckFDXB expects and the one Active writes
             // for coder 0x22.
-            return WriteConfig(nSlot, 131215, bLockConfig, bLockData);
+            return WriteConfig(nSlot, EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K, bLockConfig, bLockData);
         }
         
         /// <summary>
@@ -693,7 +693,7 @@ namespace DeviceSDK
             // The bits 0x140000, which are the READLOGIN and WRITELOGIN flags, are kept from the
             // tag's current value so that writing the configuration never changes whether login is
             // required.
-            fdxConfig |= (val & 0x140000);
+            fdxConfig |= (val & (EM4205_CONFIG_READLOGIN | EM4205_CONFIG_WRITELOGIN));
             // The page is written and verified only when it differs. This avoids a needless write
             // on a tag that is already configured.
             if (fdxConfig != val)
@@ -849,12 +849,12 @@ namespace DeviceSDK
             {
                 // Page 0x04 passes if, ignoring the login bits 0x140000, it equals the FDX-B
                 // configuration word. The login bits may take any value.
-                uint val = 131215, val2;
+                uint val = EM4205_CONFIG_LWR8 | EM4205_CONFIG_BC | EM4205_CONFIG_4K, val2;
                 if (!ReadPage(nSlot, 0x04, out val2))
                 {
                     return false;
                 }
-                val |= (val2 & 0x140000);
+                val |= (val2 & (EM4205_CONFIG_READLOGIN | EM4205_CONFIG_WRITELOGIN));
                 if (val != val2)
                 {
                     return false;
@@ -1017,7 +1017,7 @@ namespace DeviceSDK
         {
             // This is the pigeon configuration word. Active writes the same value when the
             // requested coder is not 0x22.
-            return WriteConfig(nSlot, 67108959, bLockConfig, bLockData);
+            return WriteConfig(nSlot, EM4205_CONFIG_PIGEON | EM4205_CONFIG_MC | EM4205_CONFIG_2K, bLockConfig, bLockData);
         }
 
         /// <summary>

@@ -30,9 +30,9 @@ namespace DeviceSDK
         {
             // Params[1] is the tag type used by these sensor commands; the reply is one 4-byte
             // page, so DataBuff needs four bytes from nIndex onward.
-            Command oCommand = new Command(0x11, 0x04, 0x05);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x05);
             oCommand.Params[0] = nSlot;
-            oCommand.Params[1] = 0xE1;
+            oCommand.Params[1] = ICC_TYPE_HTS;
             oCommand.Params[2] = INS_HTS_ENABLESENSOR;
             oCommand.Params[3] = tm;
             oCommand.Params[4] = nPage;
@@ -58,9 +58,9 @@ namespace DeviceSDK
         /// </summary>
         public bool GetTData(byte nSlot, byte[] DataBuff, int nIndex)
         {
-            Command oCommand = new Command(0x11, 0x04, 0x03);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x03);
             oCommand.Params[0] = nSlot;
-            oCommand.Params[1] = 0xE1;
+            oCommand.Params[1] = ICC_TYPE_HTS;
             oCommand.Params[2] = INS_HTS_GETTEMP;
 
             Response oResp = this.m_oDevice.ExecuteCmd(oCommand);
@@ -138,8 +138,8 @@ namespace DeviceSDK
             // The whole part of T is the low 5 bits of byte 2. The fraction is 9 bits in 1/512
             // steps, the top 3 bits of byte 0 plus byte 1 above them; for example, tdata = {0x20,
             // 0x01, 0x05} gives T = 5 + 9/512.
-            Tu = (float)(tdata[2] & 0x1F);
-            Tdelta = (float)((tdata[0] >> 5) + (tdata[1] << 3)) / 512.0;
+            Tu = tdata[2] & 0x1F;
+            Tdelta = ((tdata[0] >> 5) + (tdata[1] << 3)) / 512.0;
             T = Tu + Tdelta;
 
             // K0 + T is always positive, so the division never fails.
@@ -155,7 +155,7 @@ namespace DeviceSDK
         /// <param name="nPage">需要获取温度的块</param>
         public bool GetTemperature(byte nPage, out double temp)
         {
-            return GetTemperature((byte)0x00, nPage, out temp);
+            return GetTemperature(0x00, nPage, out temp);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace DeviceSDK
         {
             // Params carry slot, tag type, instruction, a flag byte, the start block and the block
             // count; reading the UID uses zero for all three.
-            Command oCommand = new Command(0x11, 0x04, 0x06);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x06);
             oCommand.Params[0] = 0x00;
             oCommand.Params[1] = ICC_TYPE;
             oCommand.Params[2] = INS_READUID;
@@ -105,7 +105,7 @@ namespace DeviceSDK
         /// <returns>操作是否成功</returns>
         public bool WriteBlock(byte nBlock, byte[] oDataBuff, int nIndex)
         {
-            Command oCommand = new Command(0x11, 0x04, 0x10);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x10);
             oCommand.Params[0] = 0x00;
             oCommand.Params[1] = ICC_TYPE;
             oCommand.Params[2] = INS_WRITEBLOCK;
@@ -133,7 +133,7 @@ namespace DeviceSDK
         /// <returns>操作是否成功</returns>
         public bool LockBlock(byte nBlock)
         {
-            Command oCommand = new Command(0x11, 0x04, 0x0C);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0C);
             oCommand.Params[0] = 0x00;
             oCommand.Params[1] = ICC_TYPE;
             oCommand.Params[2] = INS_LOCKBLOCK;
@@ -163,7 +163,7 @@ namespace DeviceSDK
         {
             // The tag type takes the sixteen FDX-B bytes and an optional lock flag in one command,
             // unlike FormatFDXB, which writes blocks 0 to 3 one by one.
-            Command oCommand = new Command(0x11, 0x04, 0x1C);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x1C);
             oCommand.Params[0] = 0x00;
             oCommand.Params[1] = ICC_TYPE;
             oCommand.Params[2] = INS_WRITEFDXB;
@@ -216,7 +216,7 @@ namespace DeviceSDK
                 throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
-            Command oCommand = new Command(0x11, 0x04, 0x0C);
+            Command oCommand = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 0x0C);
             oCommand.Params[0] = 0x00;
             oCommand.Params[1] = ICC_TYPE;
             oCommand.Params[2] = INS_READBLOCKS;

@@ -102,7 +102,7 @@ namespace DeviceSDK
         /// </summary>
         public byte[] ReadUIDInReady()
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2);
 
             _cmd.Params[0] = 0x00;
             _cmd.Params[1] = ICC_TYPE;
@@ -136,7 +136,7 @@ namespace DeviceSDK
         {
             // Params[6..11] are never set in this class, so they keep the values Command starts
             // them with, and no UID is ever sent.
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6 + 4);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6 + 4);
 
             _cmd.Params[0] = 0x00;
             _cmd.Params[1] = ICC_TYPE;
@@ -164,7 +164,7 @@ namespace DeviceSDK
         /// <param name="nBlock">块地址，0-(2K/4K/8K = 3/7,15)</param>
         public bool LockBlock(byte nBlock)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = 0x00;
             _cmd.Params[1] = ICC_TYPE;
@@ -189,7 +189,7 @@ namespace DeviceSDK
         /// </summary>
         public bool FormatFDXBInReady(byte[] oFDX, int nIndex, bool bLock)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6 + 16);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6 + 16);
 
             _cmd.Params[0] = 0x00;
             _cmd.Params[1] = ICC_TYPE;
@@ -223,7 +223,7 @@ namespace DeviceSDK
         /// </summary>
         public bool Login(byte[] oPwd)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6 + 4);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6 + 4);
 
             _cmd.Params[0] = 0x00;
             _cmd.Params[1] = ICC_TYPE;
@@ -258,7 +258,7 @@ namespace DeviceSDK
                 throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = 0x00;
             _cmd.Params[1] = ICC_TYPE;

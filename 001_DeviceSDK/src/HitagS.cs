@@ -215,11 +215,11 @@ namespace DeviceSDK
 			// Clearing the UID first means a failed or throwing activation leaves no UID from an
 			// earlier tag for Auth or UIDString to pick up.
 			m_uid = null;
-			Command oCmd = new Command(17,4,3);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 3);
 			//set the command params
 			oCmd.Params[0] = nSlot;	//slot no = 0
-			oCmd.Params[1] = 0xE1;	//type = 0xE1,
-			oCmd.Params[2] = 0;		//subcmd = 0.		
+			oCmd.Params[1] = ICC_TYPE_HTS;	//type = 0xE1,
+			oCmd.Params[2] = INS_HTS_ACTIVE;
 
 			//send command
 			Response oResp = m_oDevice.ExecuteCmd(oCmd);
@@ -275,9 +275,9 @@ namespace DeviceSDK
 			// Needs a prior successful Active, because the UID sent is the one Active stored.
 			// m_uid is indexed directly, so a null UID throws NullReferenceException. key must
 			// hold at least 6 bytes, and only the first 6 are sent.
-			Command oCmd = new Command(17,4,16);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 16);
 			oCmd.Params[0] = nSlot;		//slot no = 0
-			oCmd.Params[1] = 0xE1;		//type = 0xE1,
+			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_AUTH;
 			oCmd.Params[3] = m_uid[0];		//spec uid
 			oCmd.Params[4] = m_uid[1];		//spec uid
@@ -321,10 +321,10 @@ namespace DeviceSDK
 		{
 			// A page is 4 bytes. DataBuff needs room for 4 bytes from nIndex, or Array.Copy throws
 			// after the tag has already been read.
-			Command oCmd = new Command(17,4,4);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 4);
 			//set the command params
 			oCmd.Params[0] = nSlot;		//slot no = 0
-			oCmd.Params[1] = 0xE1;		//type = 0xE1,
+			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_READPAGE;
 			oCmd.Params[3] = nPage;
 
@@ -366,10 +366,10 @@ namespace DeviceSDK
 			// The parameters are the 4 header bytes followed by the 4 data bytes taken from
 			// DataBuff at nIndex. Nothing is read back here, so true means only that the device
 			// reported no error.
-			Command oCmd = new Command(17,4,8);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
 			//set the command params
 			oCmd.Params[0] = nSlot;		//slot no = 0
-			oCmd.Params[1] = 0xE1;		//type = 0xE1,
+			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_WRITEPAGE;
 			oCmd.Params[3] = nPage;
 			System.Array.Copy(DataBuff,	nIndex,		oCmd.Params,	4,	4);
@@ -405,10 +405,10 @@ namespace DeviceSDK
 		public bool ReadBlock(byte nSlot, byte nBlock, byte[] DataBuff, int nIndex)
 		{
 			// A block is 16 bytes, four pages' worth. DataBuff needs 16 bytes of room from nIndex.
-			Command oCmd = new Command(17,4,4);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 4);
 			//set the command params
 			oCmd.Params[0] = nSlot;		//slot no = 0
-			oCmd.Params[1] = 0xE1;		//type = 0xE1,
+			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_READBLOCK;
 			oCmd.Params[3] =nBlock;
 
@@ -447,10 +447,10 @@ namespace DeviceSDK
 		public bool WriteBlock(byte nSlot, byte nBlock, byte[] DataBuff, int nIndex)
 		{
 			// Sends 4 header bytes plus 16 data bytes from DataBuff at nIndex, with no read-back.
-			Command oCmd = new Command(17,4,20);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 20);
 			//set the command params
 			oCmd.Params[0] = nSlot;		//slot no = 0
-			oCmd.Params[1] = 0xE1;		//type = 0xE1,
+			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_WRITEBLOCK;
 			oCmd.Params[3] = nBlock;
 			System.Array.Copy(DataBuff,	nIndex,		oCmd.Params,	4,	16);
@@ -484,10 +484,10 @@ namespace DeviceSDK
 		public bool Deactive()
 		{
 			// Always addresses slot 0; this method has no slot overload.
-			Command oCmd = new Command(17,4,3);
+			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 3);
 			//set the command params
 			oCmd.Params[0] = (byte)0;		//slot no = 0
-			oCmd.Params[1] = 0xE1;		//type = 0xE1,
+			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_DEACTIVE;
 			
 			Response oResp = m_oDevice.ExecuteCmd(oCmd);

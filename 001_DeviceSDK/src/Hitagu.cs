@@ -138,7 +138,7 @@ namespace DeviceSDK
             // sub-instruction, [3] flags, [4] block or bit count, [5] extra byte, [6..11] six-byte
             // UID, then payload. Inventory sends 12 bytes, so oUID must hold at least 6 bytes even
             // when nUIDBits is 0.
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -174,7 +174,7 @@ namespace DeviceSDK
         /// </summary>
         public bool Select(byte[] oUID)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -210,7 +210,7 @@ namespace DeviceSDK
         /// </summary>
         public bool StayQuiet(byte[] oUID)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -249,7 +249,7 @@ namespace DeviceSDK
         /// </summary>
         public byte[] ReadUIDInReady()
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -290,7 +290,7 @@ namespace DeviceSDK
         /// <param name="nBlock">块地址，0-(2K/4K/8K = 3/7/15)</param>
         public bool WriteBlock(byte nBlock, byte[] oDataBuff, int nIndex, byte[] oUID)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6 + 4);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6 + 4);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -338,7 +338,7 @@ namespace DeviceSDK
         /// <param name="nBlock">块地址，0-(2K/4K/8K = 3/7,15)</param>
         public bool LockBlock(byte nBlock, byte[] oUID)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -380,7 +380,7 @@ namespace DeviceSDK
         /// </summary>
         public bool FormatFDXBInReady(byte[] oFDX, int nIndex, bool bLock)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6 + 16);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6 + 16);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -418,7 +418,7 @@ namespace DeviceSDK
         /// </summary>
         public bool GetSystemInfo(byte[] oSystemInfo, int nIndex, byte[] oUID)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -464,7 +464,7 @@ namespace DeviceSDK
         /// </summary>
         public bool Login(byte[] oPwd, byte[] oUID)
         {
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6 + 4);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6 + 4);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
@@ -515,7 +515,7 @@ namespace DeviceSDK
                 throw new DeviceException(DeviceException.ERRCODE_FUNCTION_PARAM);
             }
 
-            Command _cmd = new Command(17, 4, 1 + 1 + 2 + 2 + 6);
+            Command _cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 1 + 1 + 2 + 2 + 6);
 
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;

@@ -68,7 +68,7 @@ namespace DeviceSDK
 
         #region Attributes
         //Encoder Type
-        protected const byte _encoder = 0x22;
+        protected const byte _encoder = IFD_CODER_BC | IFD_CODER_4K;
         #endregion Attributes
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace DeviceSDK
             Response ret;
 
 
-            cmd = new Command(0x11, 0x04, 8);
+            cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
             cmd.Params[0] = nSlot;
             cmd.Params[1] = ICC_TYPE_KT2031;
             cmd.Params[2] = INS_KT2031_LOGIN;
@@ -260,7 +260,7 @@ namespace DeviceSDK
 
             // Every card command uses 8 parameters: slot, card type, instruction and encoder, then
             // the page number and three zero bytes.
-            cmd = new Command(0x11, 0x04, 8);
+            cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
             cmd.Params[0] = nSlot;
             cmd.Params[1] = ICC_TYPE_KT2031;
             cmd.Params[2] = INS_KT2031_READ;
@@ -317,7 +317,7 @@ namespace DeviceSDK
             Command cmd;
             Response ret;
 
-            cmd = new Command(0x11, 0x04, 8);
+            cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 8);
 
             cmd.Params[0] = nSlot;
             cmd.Params[1] = ICC_TYPE_KT2031;
@@ -379,7 +379,7 @@ namespace DeviceSDK
             Response ret;
 
             // Write commands use 12 parameters: the 8-byte read layout followed by 4 data bytes.
-            cmd = new Command(0x11, 0x04, 12);
+            cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
             cmd.Params[0] = nSlot;
             cmd.Params[1] = ICC_TYPE_KT2031;
             cmd.Params[2] = INS_KT2031_WRITE;
@@ -429,7 +429,7 @@ namespace DeviceSDK
             Command cmd;
             Response ret;
 
-            cmd = new Command(0x11, 0x04, 12);
+            cmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 12);
 
             cmd.Params[0] = nSlot;
             cmd.Params[1] = ICC_TYPE_KT2031;

@@ -132,10 +132,10 @@ namespace DeviceSDK {
 		/// <param name="nSlot">读卡器类型。为兼容需要，目前仅指定为 0x00表示支持单槽读头。</param>
 		public byte GetScanMode(byte nSlot)
 		{
-			// This query uses class 0x00 and instruction 0x00 with 0x30 as its first parameter,
+			// This is an attribute query (CLA_COMMON, INS_GETATTR) with 0x30 as its first parameter,
 			// not CLA_LF, so it goes through a different command path than the other reader
 			// commands.
-			Command cmd = new Command(0x00, 0x00, 2);
+			Command cmd = new Command(CLA_COMMON, INS_GETATTR, 2);
 			cmd.Params[0] = 0x30;
             cmd.Params[1] = nSlot;
 			Response rsp = ExecuteCmd(cmd);
