@@ -486,7 +486,7 @@ namespace DeviceSDK
 			// Always addresses slot 0; this method has no slot overload.
 			Command oCmd = new Command(CLA_DEV_INTERACTION, INS_ICCEVENT, 3);
 			//set the command params
-			oCmd.Params[0] = (byte)0;		//slot no = 0
+			oCmd.Params[0] = 0;		//slot no = 0
 			oCmd.Params[1] = ICC_TYPE_HTS;		//type = 0xE1,
 			oCmd.Params[2] = INS_HTS_DEACTIVE;
 			

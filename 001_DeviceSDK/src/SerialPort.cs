@@ -283,7 +283,7 @@ namespace DeviceSDK {
                 nval = this.ReadByte();
                 if (nval < 0)
                     // no more bytes available
-                    return (int)i;
+                    return i;
 
                 buffer[nOffset + i] = (byte)nval;
             }

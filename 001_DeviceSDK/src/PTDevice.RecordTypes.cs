@@ -46,7 +46,7 @@ namespace DeviceSDK
                         // The timestamp is a count of seconds since 2000-01-01. For example, 86400
                         // gives 2000-01-02 00:00:00. The DateTime has no time zone attached.
                         long lSeconds = Assistant.ToUInt32(m_oRaws,0,true);
-                        return new DateTime(2000,1,1) + new TimeSpan((long)10000000*lSeconds);
+                        return new DateTime(2000,1,1) + new TimeSpan(TimeSpan.TicksPerSecond*lSeconds);
                     }
                 }
 
@@ -604,7 +604,6 @@ namespace DeviceSDK
                 { }
                 public override string GetId()
                 {
-                    byte iTagSize = m_oRaws[5];
                     return BitConverter.ToInt64(m_oRaws, 6).ToString();
                 }
             }
