@@ -56,41 +56,41 @@ namespace DeviceSDK.Miscellaneous
 
         public static byte[] HexToBytes(string strHex)
         {
-            byte[] array = Encoding.ASCII.GetBytes(strHex.ToUpper());
-            int num = array.Length / 2;
+            byte[] chars = Encoding.ASCII.GetBytes(strHex.ToUpper());
+            int count = chars.Length / 2;
             int i;
-            for (i = 0; i < num; i++)
+            for (i = 0; i < count; i++)
             {
-                byte b;
-                if (array[2 * i] >= 65 && array[2 * i] <= 70)
+                byte value;
+                if (chars[2 * i] >= 'A' && chars[2 * i] <= 'F')
                 {
-                    b = (byte)((array[2 * i] - 65 + 10) * 16);
+                    value = (byte)((chars[2 * i] - 'A' + 10) * 16);
                 }
                 else
                 {
-                    if (array[2 * i] < 48 || array[2 * i] > 57)
+                    if (chars[2 * i] < '0' || chars[2 * i] > '9')
                     {
                         break;
                     }
-                    b = (byte)((array[2 * i] - 48) * 16);
+                    value = (byte)((chars[2 * i] - '0') * 16);
                 }
-                if (array[2 * i + 1] >= 65 && array[2 * i + 1] <= 70)
+                if (chars[2 * i + 1] >= 'A' && chars[2 * i + 1] <= 'F')
                 {
-                    b += (byte)(array[2 * i + 1] - 65 + 10);
+                    value += (byte)(chars[2 * i + 1] - 'A' + 10);
                 }
                 else
                 {
-                    if (array[2 * i + 1] < 48 || array[2 * i + 1] > 57)
+                    if (chars[2 * i + 1] < '0' || chars[2 * i + 1] > '9')
                     {
                         break;
                     }
-                    b += (byte)(array[2 * i + 1] - 48);
+                    value += (byte)(chars[2 * i + 1] - '0');
                 }
-                array[i] = b;
+                chars[i] = value;
             }
-            byte[] array2 = new byte[i];
-            Array.Copy(array, 0, array2, 0, i);
-            return array2;
+            byte[] result = new byte[i];
+            Array.Copy(chars, 0, result, 0, i);
+            return result;
         }
 
         private static ulong ToUInt(byte[] buf, int index, int size, bool bLowFirst)

@@ -32,7 +32,7 @@ namespace IxviNo
 				// Missing tagTypes or types arrays become empty arrays, so callers never see null
 				// there.
 				int[] tagTypes = obj.Value<JArray>("tagTypes")?.ToObject<int[]>() ?? new int[] { };
-				string[] types1 = obj.Value<JArray>("types")?.ToObject<string[]>() ?? new string[] { };
+				string[] typeNames = obj.Value<JArray>("types")?.ToObject<string[]>() ?? new string[] { };
 				types.Add(new DeviceType()
 				{
 					Id = id,
@@ -40,7 +40,7 @@ namespace IxviNo
 					Prefix = prefix,
 					Mode = mode,
 					TagTypes = tagTypes,
-					Types = types1
+					Types = typeNames
 				});
 			}
 			return types;
@@ -90,43 +90,43 @@ namespace IxviNo
 		/// </summary>
 		public static byte[] HexToBytes(string strHex)
 		{
-			byte[] array = Encoding.ASCII.GetBytes(strHex.ToUpper());
-			int num = array.Length / 2;
+			byte[] chars = Encoding.ASCII.GetBytes(strHex.ToUpper());
+			int count = chars.Length / 2;
 			int i;
-			for (i = 0; i < num; i++)
+			for (i = 0; i < count; i++)
 			{
-				byte b;
-				if (array[2 * i] >= 65 && array[2 * i] <= 70)
+				byte value;
+				if (chars[2 * i] >= 'A' && chars[2 * i] <= 'F')
 				{
-					b = (byte)((array[2 * i] - 65 + 10) * 16);
+					value = (byte)((chars[2 * i] - 'A' + 10) * 16);
 				}
 				else
 				{
-					if (array[2 * i] < 48 || array[2 * i] > 57)
+					if (chars[2 * i] < '0' || chars[2 * i] > '9')
 					{
 						break;
 					}
-					b = (byte)((array[2 * i] - 48) * 16);
+					value = (byte)((chars[2 * i] - '0') * 16);
 				}
-				if (array[2 * i + 1] >= 65 && array[2 * i + 1] <= 70)
+				if (chars[2 * i + 1] >= 'A' && chars[2 * i + 1] <= 'F')
 				{
-					b += (byte)(array[2 * i + 1] - 65 + 10);
+					value += (byte)(chars[2 * i + 1] - 'A' + 10);
 				}
 				else
 				{
-					if (array[2 * i + 1] < 48 || array[2 * i + 1] > 57)
+					if (chars[2 * i + 1] < '0' || chars[2 * i + 1] > '9')
 					{
 						break;
 					}
-					b += (byte)(array[2 * i + 1] - 48);
+					value += (byte)(chars[2 * i + 1] - '0');
 				}
 				// Results are written back into the same buffer; this works because slot i is
 				// written only after characters 2i and 2i+1 have been read.
-				array[i] = b;
+				chars[i] = value;
 			}
-			byte[] array2 = new byte[i];
-			Array.Copy(array, 0, array2, 0, i);
-			return array2;
+			byte[] result = new byte[i];
+			Array.Copy(chars, 0, result, 0, i);
+			return result;
 		}
 
 		public static TabPage CloneTabPage(string id, string text, string name, TabPage original)

@@ -55,7 +55,7 @@ namespace IxviNo
 				{
 					state += "可视编号不一致";
 				}
-				if (!(state == null))
+				if (state != null)
 				{
 					return state;
 				}
@@ -80,14 +80,14 @@ namespace IxviNo
 			{
 				// With bit 2 set, both ids are shown as primary(secondary), for example
 				// "A12(B34)".
-				if (((this.Entity.State2.HasValue ? new int?(this.Entity.State2.GetValueOrDefault() & 2) : ((int?)null)) ?? 0) != 0)
+				if ((this.Entity.State2.GetValueOrDefault() & 2) != 0)
 				{
 					pid = this.Entity.Pid + "(" + this.Entity.Pid2 + ")";
 					eid = this.Entity.Eid + "(" + this.Entity.Eid2 + ")";
 				}
 				// Bit 0x20 only changes the short id display; ToRow never reads bit 4 here,
 				// although StateStr does.
-				if (((this.Entity.State2.HasValue ? new int?(this.Entity.State2.GetValueOrDefault() & 0x20) : ((int?)null)) ?? 0) != 0)
+				if ((this.Entity.State2.GetValueOrDefault() & 0x20) != 0)
 				{
 					shortId = this.Entity.ShortId + "(" + this.Entity.ShortId2 + ")";
 				}
@@ -137,26 +137,26 @@ namespace IxviNo
 		/// Upserts one animal record sent by a reader. It returns true only when a new shed row was
 		/// created, and it throws on missing keys, empty required ids or an unknown pasture.
 		/// </summary>
-		public static bool Check(JObject obj, List<ViewShedPastureEntity> shedPastures, List<AnimalTypeEntity> animalTypes, string deviceId, int mobileSyncId)
+		public static bool Check(JObject animal, List<ViewShedPastureEntity> shedPastures, List<AnimalTypeEntity> animalTypes, string deviceId, int mobileSyncId)
 		{
 			bool result = false;
 			// Every key must be present even when its value is blank, because each value is cast
 			// and trimmed right after this check.
-			if (!obj.ContainsKey("id") || !obj.ContainsKey("pid") || !obj.ContainsKey("eid") || !obj.ContainsKey("shed") || !obj.ContainsKey("pasture") || !obj.ContainsKey("style") || !obj.ContainsKey("shortId") || !obj.ContainsKey("male") || !obj.ContainsKey("flag") || !obj.ContainsKey("birthday") || !obj.ContainsKey("t"))
+			if (!animal.ContainsKey("id") || !animal.ContainsKey("pid") || !animal.ContainsKey("eid") || !animal.ContainsKey("shed") || !animal.ContainsKey("pasture") || !animal.ContainsKey("style") || !animal.ContainsKey("shortId") || !animal.ContainsKey("male") || !animal.ContainsKey("flag") || !animal.ContainsKey("birthday") || !animal.ContainsKey("t"))
 			{
 				throw new Exception("Invalid params");
 			}
-			long animalId = (long)obj.GetValue("id");
-			string pid = ((string)obj.GetValue("pid")).Trim();
-			string eid = ((string)obj.GetValue("eid")).Trim();
-			string shed = ((string)obj.GetValue("shed")).Trim();
-			string pasture = ((string)obj.GetValue("pasture")).Trim();
-			string style = ((string)obj.GetValue("style")).Trim();
-			string shortId = ((string)obj.GetValue("shortId")).Trim();
-			int male = (int)obj.GetValue("male");
-			string flag = ((string)obj.GetValue("flag")).Trim();
-			string birthday = ((string)obj.GetValue("birthday")).Trim();
-			DateTimeOffset createTime = DateTimeOffset.FromUnixTimeMilliseconds((long)obj.GetValue("t"));
+			long animalId = (long)animal.GetValue("id");
+			string pid = ((string)animal.GetValue("pid")).Trim();
+			string eid = ((string)animal.GetValue("eid")).Trim();
+			string shed = ((string)animal.GetValue("shed")).Trim();
+			string pasture = ((string)animal.GetValue("pasture")).Trim();
+			string style = ((string)animal.GetValue("style")).Trim();
+			string shortId = ((string)animal.GetValue("shortId")).Trim();
+			int male = (int)animal.GetValue("male");
+			string flag = ((string)animal.GetValue("flag")).Trim();
+			string birthday = ((string)animal.GetValue("birthday")).Trim();
+			DateTimeOffset createTime = DateTimeOffset.FromUnixTimeMilliseconds((long)animal.GetValue("t"));
 			// At least one of pid or eid is required, together with shortId and style.
 			if (!((!string.IsNullOrEmpty(pid) || !string.IsNullOrEmpty(eid)) && !string.IsNullOrEmpty(shortId)) || string.IsNullOrEmpty(style))
 			{
@@ -166,14 +166,14 @@ namespace IxviNo
 			long styleId = 0L;
 			// When a pasture already has sheds listed, an unknown shed name is created under that
 			// pasture; a blank shed name defaults to "舍栏1".
-			List<ViewShedPastureEntity> pastureSheds = shedPastures.FindAll((ViewShedPastureEntity item) => item.PastureName == pasture);
+			List<ViewShedPastureEntity> pastureSheds = shedPastures.FindAll(item => item.PastureName == pasture);
 			if (pastureSheds.Count > 0)
 			{
 				if (string.IsNullOrEmpty(shed))
 				{
 					shed = "舍栏1";
 				}
-				ViewShedPastureEntity viewShedPastureEntity = pastureSheds.Find((ViewShedPastureEntity item) => item.Name == shed);
+				ViewShedPastureEntity viewShedPastureEntity = pastureSheds.Find(item => item.Name == shed);
 				if (viewShedPastureEntity != null)
 				{
 					shedId = viewShedPastureEntity.Id;
@@ -195,7 +195,7 @@ namespace IxviNo
 				// With no sheds listed, the pasture must already exist in the database; otherwise
 				// the record is rejected.
 				Conjunction conjunction = Restrictions.Conjunction();
-				((Junction)conjunction).Add(Restrictions.Eq("Name", (object)pasture));
+				conjunction.Add(Restrictions.Eq("Name", pasture));
 				PastureEntity pastureEntity = DBService.FindOne<PastureEntity>(conjunction);
 				if (pastureEntity == null)
 				{
@@ -215,7 +215,7 @@ namespace IxviNo
 				result = true;
 			}
 			// An unknown breed name is created silently and does not set the return flag.
-			AnimalTypeEntity animalTypeEntity = animalTypes.Find((AnimalTypeEntity item) => item.Name == style);
+			AnimalTypeEntity animalTypeEntity = animalTypes.Find(item => item.Name == style);
 			if (animalTypeEntity != null)
 			{
 				styleId = animalTypeEntity.Id;
@@ -232,14 +232,14 @@ namespace IxviNo
 			// A match on any one of shortId, pid or eid reuses an existing animal. An existing
 			// animal's fields are never overwritten here.
 			Disjunction disjunction = Restrictions.Disjunction();
-			((Junction)disjunction).Add(Restrictions.Eq("ShortId", (object)shortId));
+			disjunction.Add(Restrictions.Eq("ShortId", shortId));
 			if (!string.IsNullOrEmpty(pid))
 			{
-				((Junction)disjunction).Add(Restrictions.Eq("Pid", (object)pid));
+				disjunction.Add(Restrictions.Eq("Pid", pid));
 			}
 			if (!string.IsNullOrEmpty(eid))
 			{
-				((Junction)disjunction).Add(Restrictions.Eq("Eid", (object)eid));
+				disjunction.Add(Restrictions.Eq("Eid", eid));
 			}
 			AnimalEntity animalEntity = DBService.FindOne<AnimalEntity>(disjunction);
 			if (animalEntity == null)
@@ -259,28 +259,28 @@ namespace IxviNo
 				DBService.SaveOne(animalEntity);
 			}
 			Conjunction bindingCriteria = Restrictions.Conjunction();
-			((Junction)bindingCriteria).Add(Restrictions.Eq("DeviceId", (object)deviceId));
-			((Junction)bindingCriteria).Add(Restrictions.Eq("DeviceAnimalId", (object)animalId));
+			bindingCriteria.Add(Restrictions.Eq("DeviceId", deviceId));
+			bindingCriteria.Add(Restrictions.Eq("DeviceAnimalId", animalId));
 			DeviceAnimalEntity deviceAnimalEntity = DBService.FindOne<DeviceAnimalEntity>(bindingCriteria);
 			// With no binding for this reader's animal id, an unbound row for this reader
 			// (DeviceAnimalId 0) that shares pid or eid gets claimed before a new row is inserted.
 			if (deviceAnimalEntity == null)
 			{
 				Conjunction unboundCriteria = Restrictions.Conjunction();
-				((Junction)unboundCriteria).Add(Restrictions.Eq("DeviceId", (object)deviceId));
-				((Junction)unboundCriteria).Add(Restrictions.Eq("DeviceAnimalId", (object)0L));
+				unboundCriteria.Add(Restrictions.Eq("DeviceId", deviceId));
+				unboundCriteria.Add(Restrictions.Eq("DeviceAnimalId", 0L));
 				// idCriteria always gets at least one term, because the check above guarantees
 				// that pid or eid is non-empty.
 				Disjunction idCriteria = Restrictions.Disjunction();
 				if (!string.IsNullOrEmpty(pid))
 				{
-					((Junction)idCriteria).Add(Restrictions.Eq("Pid", (object)pid));
+					idCriteria.Add(Restrictions.Eq("Pid", pid));
 				}
 				if (!string.IsNullOrEmpty(eid))
 				{
-					((Junction)idCriteria).Add(Restrictions.Eq("Eid", (object)eid));
+					idCriteria.Add(Restrictions.Eq("Eid", eid));
 				}
-				((Junction)unboundCriteria).Add((ICriterion)idCriteria);
+				unboundCriteria.Add(idCriteria);
 				deviceAnimalEntity = DBService.FindOne<DeviceAnimalEntity>(unboundCriteria);
 				if (deviceAnimalEntity != null)
 				{
@@ -357,11 +357,11 @@ namespace IxviNo
 		public static JObject Download(string deviceId, out int count)
 		{
 			Conjunction conjunction = Restrictions.Conjunction();
-			((Junction)conjunction).Add(Restrictions.Eq("Id", (object)deviceId));
+			conjunction.Add(Restrictions.Eq("Id", deviceId));
 			DeviceEntity deviceEntity = DBService.FindOne<DeviceEntity>(conjunction) ?? throw new Exception(deviceId + " not found");
 			conjunction = Restrictions.Conjunction();
-			((Junction)conjunction).Add(Restrictions.Eq("DeviceId", (object)deviceId));
-			((Junction)conjunction).Add(Restrictions.Eq("State", (object)0));
+			conjunction.Add(Restrictions.Eq("DeviceId", deviceId));
+			conjunction.Add(Restrictions.Eq("State", 0));
 			List<ViewDeviceAnimalEntity2> entities = DBService.FindAll<ViewDeviceAnimalEntity2>(conjunction);
 			count = entities.Count;
 			JObject result = new JObject();
@@ -405,11 +405,11 @@ namespace IxviNo
 		public static JObject Download(string deviceId, int pageNumber, int pageSize, out int count)
 		{
 			Conjunction conjunction = Restrictions.Conjunction();
-			((Junction)conjunction).Add(Restrictions.Eq("Id", (object)deviceId));
+			conjunction.Add(Restrictions.Eq("Id", deviceId));
 			DeviceEntity deviceEntity = DBService.FindOne<DeviceEntity>(conjunction) ?? throw new Exception(deviceId + " not found");
 			conjunction = Restrictions.Conjunction();
-			((Junction)conjunction).Add(Restrictions.Eq("DeviceId", (object)deviceId));
-			((Junction)conjunction).Add(Restrictions.Eq("State", (object)0));
+			conjunction.Add(Restrictions.Eq("DeviceId", deviceId));
+			conjunction.Add(Restrictions.Eq("State", 0));
 			List<ViewDeviceAnimalEntity2> entities = DBService.FindPage<ViewDeviceAnimalEntity2>(conjunction, pageNumber, pageSize);
 			count = entities.Count;
 			JObject result = new JObject();
