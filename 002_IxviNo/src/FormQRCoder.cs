@@ -85,7 +85,6 @@ namespace IxviNo
             }));
         }
         private int step = 0;
-        private int i = 0;
 
         private void Step0()
         {
@@ -167,7 +166,7 @@ namespace IxviNo
                 query.Add(query2);
                 var entities = DBService.FindAll<ViewDeviceAnimalEntity>(query);
                 int i = 1;
-                var data = entities.Select(a => { var an= new ViewDeviceAnimal() { Id = i++, Entity = a };  return an; }).ToList();
+                var data = entities.Select(a => new ViewDeviceAnimal() { Id = i++, Entity = a }).ToList();
                 pagingDeviceAnimal = new Paging<ViewDeviceAnimal>(StripDeviceAnimal, ViewDeviceAnimal, data);
                 BtnNext.Enabled = true;
             }

@@ -104,11 +104,11 @@ namespace IxviNo
             {
                 if (init)
                 {
-                    var temp = DBService.FindAll<TaskTypeEntity>();
+                    var entities = DBService.FindAll<TaskTypeEntity>();
                     // Display numbers are 1-based and follow FindAll order, not the entity Id. For
                     // example, three entities become 1, 2, 3 and are renumbered on every reload.
                     int index = 1;
-                    var list = temp.Select(t => new TaskType()
+                    var list = entities.Select(t => new TaskType()
                     {
                         Id = index++,
                         Entity = t

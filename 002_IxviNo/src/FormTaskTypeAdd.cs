@@ -24,14 +24,14 @@ namespace IxviNo
             try
             {
                 // Trimming means whitespace-only input counts as empty and is rejected below.
-                string Id = TxtId.Text.Trim();
-                string ShortId = TxtShortId.Text.Trim();
-                if (string.IsNullOrEmpty(Id))
+                string name = TxtId.Text.Trim();
+                string shortName = TxtShortId.Text.Trim();
+                if (string.IsNullOrEmpty(name))
                 {
                     MessageBox.Show("请输入类型");
                     return;
                 }
-                if (string.IsNullOrEmpty(ShortId))
+                if (string.IsNullOrEmpty(shortName))
                 {
                     MessageBox.Show("请输入类型缩写");
                     return;
@@ -40,17 +40,17 @@ namespace IxviNo
                 Conjunction criteria = Restrictions.Conjunction();
                 // A single OR query rejects the entry if either the name or the abbreviation
                 // already exists. The message does not say which one matched.
-                criteria.Add(Restrictions.Or(Restrictions.Eq("Name", Id), Restrictions.Eq("ShortName", ShortId)));
+                criteria.Add(Restrictions.Or(Restrictions.Eq("Name", name), Restrictions.Eq("ShortName", shortName)));
                 var result = DBService.FindOne<TaskTypeEntity>(criteria);
                 if (result != null)
                 {
-                    MessageBox.Show(Id + "或" + ShortId + "已存在");
+                    MessageBox.Show(name + "或" + shortName + "已存在");
                     return;
                 }
                 var entity = new TaskTypeEntity()
                 {
-                    Name = Id,
-                    ShortName = ShortId
+                    Name = name,
+                    ShortName = shortName
                 };
                 DBService.SaveOne(entity);
                 // Device sync ids are refreshed only after the save returns without throwing.

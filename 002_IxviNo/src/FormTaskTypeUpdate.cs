@@ -7,7 +7,7 @@ namespace IxviNo
 {
     public class FormTaskTypeUpdate : Form
     {
-        private TaskType Obj;
+        private TaskType taskType;
         private Button BtnCancel;
         private Button BtnOk;
         private TextBox TxtShortId;
@@ -19,7 +19,7 @@ namespace IxviNo
         public FormTaskTypeUpdate(TaskType entity)
         {
             InitializeComponent();
-            Obj = entity;
+            taskType = entity;
         }
 
         private void BtnOk_Click(object sender, EventArgs e)
@@ -44,7 +44,7 @@ namespace IxviNo
 
                 var junction = Restrictions.Conjunction();
                 junction.Add(Restrictions.Or(Restrictions.Eq("Name", name), Restrictions.Eq("ShortName", shortName)));
-                junction.Add(Restrictions.Not(Restrictions.Eq("Id", Obj.Entity.Id)));
+                junction.Add(Restrictions.Not(Restrictions.Eq("Id", taskType.Entity.Id)));
                 var existing = DBService.FindOne<TaskTypeEntity>(junction);
                 if (existing != null)
                 {
@@ -53,7 +53,7 @@ namespace IxviNo
                 }
 
                 var entity = new TaskTypeEntity { Name = name, ShortName = shortName };
-                DBService.UpdateOne(Obj.Entity.Id, entity);
+                DBService.UpdateOne(taskType.Entity.Id, entity);
                 ViewDevice.UpdateServerSyncIdAll();
                 DialogResult = DialogResult.OK;
             }
@@ -70,8 +70,8 @@ namespace IxviNo
 
         private void FormTaskTypeUpdate_Load(object sender, EventArgs e)
         {
-            TxtId.Text = Obj.Entity.Name;
-            TxtShortId.Text = Obj.Entity.ShortName;
+            TxtId.Text = taskType.Entity.Name;
+            TxtShortId.Text = taskType.Entity.ShortName;
         }
 
         protected override void Dispose(bool disposing)

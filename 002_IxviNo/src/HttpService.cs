@@ -133,8 +133,8 @@ namespace IxviNo
 
         private static JsonRpcResponse HandleJsonRpcMethod(JsonRpcRequest request)
         {
-            var temp = (JObject)request.Params;
-            var deviceId = (string)temp.GetValue("deviceId");
+            var parameters = (JObject)request.Params;
+            var deviceId = (string)parameters.GetValue("deviceId");
             if (string.IsNullOrEmpty(deviceId))
             {
                 throw new Exception("Invalid params");
@@ -153,23 +153,23 @@ namespace IxviNo
                 case "State":
                     OnState?.Invoke("State", 0, 0);
 
-                    if (!temp.ContainsKey("serverSyncId") || !temp.ContainsKey("mobileSyncId"))
+                    if (!parameters.ContainsKey("serverSyncId") || !parameters.ContainsKey("mobileSyncId"))
                     {
                         throw new Exception("Invalid params");
                     }
-                    var serverSyncId = (int)temp.GetValue("serverSyncId");
-                    var mobileSyncId = (int)temp.GetValue("mobileSyncId");
+                    var serverSyncId = (int)parameters.GetValue("serverSyncId");
+                    var mobileSyncId = (int)parameters.GetValue("mobileSyncId");
 
                     var junction0 = Restrictions.Conjunction();
                     junction0.Add(Restrictions.Eq("Id", deviceId));
                     var device0 = DBService.FindOne<DeviceEntity>(junction0);
                     if (device0 == null)
                     {
-                        if (!temp.ContainsKey("deviceType"))
+                        if (!parameters.ContainsKey("deviceType"))
                         {
                             throw new Exception("Invalid params");
                         }
-                        var deviceType = (string)temp.GetValue("deviceType");
+                        var deviceType = (string)parameters.GetValue("deviceType");
                         var type0 = FormMain.DeviceTypeList?.Find(t => t.Id == deviceType);
                         if (type0 == null)
                         {
@@ -181,7 +181,7 @@ namespace IxviNo
 
                     if (Busy == false)
                     {
-                        if (temp.ContainsKey("finished") && (int)temp.GetValue("finished") == 1 && Interlocked.Exchange(ref stateValue, 1) != 1)
+                        if (parameters.ContainsKey("finished") && (int)parameters.GetValue("finished") == 1 && Interlocked.Exchange(ref stateValue, 1) != 1)
                         {
                             OnFinished?.Invoke();
 
@@ -200,11 +200,11 @@ namespace IxviNo
                             OnState?.Invoke("State", 2, 0);
                             Busy = true;
                         }
-                        else if (temp.ContainsKey("finished") && (int)temp.GetValue("finished") == 2 && Interlocked.Exchange(ref stateValue, 2) != 2)
+                        else if (parameters.ContainsKey("finished") && (int)parameters.GetValue("finished") == 2 && Interlocked.Exchange(ref stateValue, 2) != 2)
                         {
                             OnState?.Invoke("State", 3, 0);
                         }
-                        else if (!temp.ContainsKey("finished"))
+                        else if (!parameters.ContainsKey("finished"))
                         {
                             stateValue = 0;
                         }
@@ -229,19 +229,19 @@ namespace IxviNo
                     junction1.Add(Restrictions.Eq("Id", deviceId));
                     var device1 = DBService.FindOne<DeviceEntity>(junction1) ?? throw new Exception(deviceId + " not found");
                     // 解析参数
-                    if (!temp.ContainsKey("serverSyncId") || !temp.ContainsKey("mobileSyncId")
-                        || !temp.ContainsKey("pastures") || !temp.ContainsKey("taskTypes") || !temp.ContainsKey("styles"))
+                    if (!parameters.ContainsKey("serverSyncId") || !parameters.ContainsKey("mobileSyncId")
+                        || !parameters.ContainsKey("pastures") || !parameters.ContainsKey("taskTypes") || !parameters.ContainsKey("styles"))
                     {
                         throw new Exception("Invalid params");
                     }
 
-                    var serverSyncId1 = (int)temp.GetValue("serverSyncId");
-                    var mobileSyncId1 = (int)temp.GetValue("mobileSyncId");
-                    var pastures = (JArray)temp.GetValue("pastures");
+                    var serverSyncId1 = (int)parameters.GetValue("serverSyncId");
+                    var mobileSyncId1 = (int)parameters.GetValue("mobileSyncId");
+                    var pastures = (JArray)parameters.GetValue("pastures");
                     var pct = Pasture.Check(pastures, deviceId);
-                    var taskTypes = (JArray)temp.GetValue("taskTypes");
+                    var taskTypes = (JArray)parameters.GetValue("taskTypes");
                     var ttct = TaskType.Check(taskTypes);
-                    var animalTypes = (JArray)temp.GetValue("styles");
+                    var animalTypes = (JArray)parameters.GetValue("styles");
                     var atct = AnimalType.Check(animalTypes);
                     if (pct || ttct || atct)
                     {
@@ -273,15 +273,15 @@ namespace IxviNo
                     junction2.Add(Restrictions.Eq("Id", deviceId));
                     var device2 = DBService.FindOne<DeviceEntity>(junction2) ?? throw new Exception(deviceId + " not found");
 
-                    if (!temp.ContainsKey("serverSyncId") || !temp.ContainsKey("mobileSyncId")
-                        || !temp.ContainsKey("animals"))
+                    if (!parameters.ContainsKey("serverSyncId") || !parameters.ContainsKey("mobileSyncId")
+                        || !parameters.ContainsKey("animals"))
                     {
                         throw new Exception("Invalid params");
                     }
 
-                    var animals = (JArray)temp.GetValue("animals");
-                    var serverSyncId2 = (int)temp.GetValue("serverSyncId");
-                    var mobileSyncId2 = (int)temp.GetValue("mobileSyncId");
+                    var animals = (JArray)parameters.GetValue("animals");
+                    var serverSyncId2 = (int)parameters.GetValue("serverSyncId");
+                    var mobileSyncId2 = (int)parameters.GetValue("mobileSyncId");
                     var act = false;
                     for (var i = 0; i < animals.Count; i++)
                     {
@@ -314,12 +314,12 @@ namespace IxviNo
                     junction3.Add(Restrictions.Eq("Id", deviceId));
                     var device3 = DBService.FindOne<DeviceEntity>(junction3) ?? throw new Exception(deviceId + " not found");
 
-                    if (!temp.ContainsKey("records"))
+                    if (!parameters.ContainsKey("records"))
                     {
                         throw new Exception("Invalid params");
                     }
 
-                    var records = (JArray)temp.GetValue("records");
+                    var records = (JArray)parameters.GetValue("records");
 
                     for (var i = 0; i < records.Count; i++)
                     {
@@ -393,10 +393,10 @@ namespace IxviNo
 
                     JObject res2;
                     int len = 0;
-                    if (temp.ContainsKey("pageNumber") && temp.ContainsKey("pageSize"))
+                    if (parameters.ContainsKey("pageNumber") && parameters.ContainsKey("pageSize"))
                     {
-                        var pageNumber = (int)temp.GetValue("pageNumber");
-                        var pageSize = (int)temp.GetValue("pageSize");
+                        var pageNumber = (int)parameters.GetValue("pageNumber");
+                        var pageSize = (int)parameters.GetValue("pageSize");
                         res2 = ViewDeviceAnimal2.Download(deviceId, pageNumber, pageSize, out len);
                     }
                     else

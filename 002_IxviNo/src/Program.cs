@@ -8,10 +8,10 @@ namespace IxviNo {
         /// </summary>
         [STAThread]
         static void Main() {
-            string proccessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+            string processName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
             // The count includes this process, so more than one means another copy with the same
             // name is running.
-            if (System.Diagnostics.Process.GetProcessesByName(proccessName).Length > 1) {
+            if (System.Diagnostics.Process.GetProcessesByName(processName).Length > 1) {
                 MessageBox.Show("The program has running！", "Prompt", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 // No message loop has started yet, so Main simply returns after this.
                 Application.Exit();
