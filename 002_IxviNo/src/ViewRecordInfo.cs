@@ -106,7 +106,7 @@ namespace IxviNo
 				Entity.TaskTypeName,
 				Entity.DeviceId,
 				DateTimeOffset.Parse(Entity.RecordTime).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"),
-				(double)(Entity.Temperature - 27315.0) / 100.0,
+				(Entity.Temperature - 27315.0) / 100.0,
 				Entity.StyleName,
 				Entity.ShedName,
 				Entity.PastureName
@@ -159,7 +159,7 @@ namespace IxviNo
 			row.CreateCell(4).SetCellValue(Entity.TaskTypeName);
 			row.CreateCell(5).SetCellValue(Entity.DeviceId);
 			row.CreateCell(6).SetCellValue(DateTimeOffset.Parse(Entity.RecordTime).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
-			row.CreateCell(7).SetCellValue((double)(Entity.Temperature - 27315.0) / 100.0);
+			row.CreateCell(7).SetCellValue((Entity.Temperature - 27315.0) / 100.0);
 			row.CreateCell(8).SetCellValue(Entity.StyleName);
 			row.CreateCell(9).SetCellValue(Entity.ShedName);
 			row.CreateCell(10).SetCellValue(Entity.PastureName);
