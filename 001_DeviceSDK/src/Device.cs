@@ -223,10 +223,10 @@ namespace DeviceSDK
 
         public virtual void AddAuthItem(byte index, string proxyId, string authItem)
         {
-           byte[] authItem1 = Assistant.HexToBytes(authItem);
+            byte[] authItemBytes = Assistant.HexToBytes(authItem);
             // The payload is index, a zero byte, two proxy id bytes, then the item bytes, so its
             // length is 4 plus the item length.
-            Command oCmd = new Command(CLA_COMMON, INS_ADD_AUTHITEM, (Int16)(4 + authItem1.Length));
+            Command oCmd = new Command(CLA_COMMON, INS_ADD_AUTHITEM, (Int16)(4 + authItemBytes.Length));
             oCmd.Params[0] = index;
             oCmd.Params[1] = 0x00;
 
@@ -237,7 +237,7 @@ namespace DeviceSDK
             oCmd.Params[2] = authId[0];
             oCmd.Params[3] = authId[1];
 
-            Array.Copy(authItem1, 0, oCmd.Params, 4, authItem1.Length);
+            Array.Copy(authItemBytes, 0, oCmd.Params, 4, authItemBytes.Length);
             Response oResponse = ExecuteCmd(oCmd);
             if (oResponse.ErrorCode != 0)
             {
@@ -245,11 +245,11 @@ namespace DeviceSDK
             }
             // The device must echo the item bytes exactly. A reply of a different length, or any
             // differing byte, is reported as 0x0221.
-            if (authItem1.Length != oResponse.Params.Length)
+            if (authItemBytes.Length != oResponse.Params.Length)
                 throw new DeviceException(DeviceException.ERRCODE_FUNCTION_FAILED);
-            for (int i = 0; i < authItem1.Length; ++i)
+            for (int i = 0; i < authItemBytes.Length; ++i)
             {
-                if (authItem1[i] != oResponse.Params[i])
+                if (authItemBytes[i] != oResponse.Params[i])
                     throw new DeviceException(DeviceException.ERRCODE_FUNCTION_FAILED);
 
             }

@@ -36,7 +36,7 @@ namespace DeviceSDK
             {
                 Attach(new HIDPort(strPortName, strParams));
             }
-            else if (strPort.ToUpper().Substring(0, 3) == "COM" || strPort.StartsWith(@"\\.\COM"))
+            else if (strPort.Substring(0, 3) == "COM" || strPort.StartsWith(@"\\.\COM"))
             {
                 Attach(new SerialPort(strPortName, strParams));
             }
