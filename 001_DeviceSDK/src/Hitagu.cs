@@ -295,12 +295,11 @@ namespace DeviceSDK
             _cmd.Params[0] = INS_INVENTORY;
             _cmd.Params[1] = ICC_TYPE;
             _cmd.Params[2] = INS_WRITEBLOCK;
-            // 0x10 has the same value as FLAG_UID and FLAG_SLOT1; it marks that Params[6..11] hold
-            // an addressed UID.
+            // FLAG_UID marks that Params[6..11] hold an addressed UID.
             if (oUID == null)
                 _cmd.Params[3] = 0;
             else
-                _cmd.Params[3] = 0x10;
+                _cmd.Params[3] = FLAG_UID;
             _cmd.Params[4] = nBlock;
             _cmd.Params[5] = 0;
             if (oUID != null)
@@ -346,7 +345,7 @@ namespace DeviceSDK
             if (oUID == null)
                 _cmd.Params[3] = 0;
             else
-                _cmd.Params[3] = 0x10;
+                _cmd.Params[3] = FLAG_UID;
             _cmd.Params[4] = nBlock;
             _cmd.Params[5] = 0;
             // Unlike WriteBlock, the UID bytes are not cleared when oUID is null.
@@ -426,7 +425,7 @@ namespace DeviceSDK
             if (oUID == null)
                 _cmd.Params[3] = 0;
             else
-                _cmd.Params[3] = 0x10;
+                _cmd.Params[3] = FLAG_UID;
             _cmd.Params[4] = 0;
             _cmd.Params[5] = 0;
             if (oUID != null)
@@ -472,7 +471,7 @@ namespace DeviceSDK
             if (oUID == null)
                 _cmd.Params[3] = 0;
             else
-                _cmd.Params[3] = 0x10;
+                _cmd.Params[3] = FLAG_UID;
             _cmd.Params[4] = 0;
             // The MFC byte, 0x04 unless set, goes in the slot other commands leave at zero.
             _cmd.Params[5] = MFC;
@@ -523,7 +522,7 @@ namespace DeviceSDK
             if (oUID == null)
                 _cmd.Params[3] = 0;
             else
-                _cmd.Params[3] = 0x10;
+                _cmd.Params[3] = FLAG_UID;
             _cmd.Params[4] = nBlock;
             _cmd.Params[5] = nBlockCount;
             if (oUID != null)
