@@ -12,21 +12,21 @@ namespace IxviNo {
     /// </summary>
     public class Paging<T> : IDisposable where T : class {
         internal List<T> Datas { get; set; }
-        private ToolStripButton toolStripButton1;
-        private ToolStripButton toolStripButton2;
-        private ToolStripComboBox toolStripComboBox1;
-        private ToolStripButton toolStripButton3;
-        private ToolStripButton toolStripButton4;
-        private ToolStripLabel toolStripLabel1;
-        private ToolStripLabel toolStripLabel2;
-        private ToolStripLabel toolStripLabel3;
-        private ToolStripLabel toolStripLabel4;
-        private ToolStripComboBox toolStripComboBox2;
+        private ToolStripButton firstPageButton;
+        private ToolStripButton previousPageButton;
+        private ToolStripComboBox pageComboBox;
+        private ToolStripButton nextPageButton;
+        private ToolStripButton lastPageButton;
+        private ToolStripLabel rangeLabel;
+        private ToolStripLabel noteLabel;
+        private ToolStripLabel pageSizeLabel;
+        private ToolStripLabel recordsLabel;
+        private ToolStripComboBox pageSizeComboBox;
 
         /// <summary>
         /// Zero-based index of the selected page. It is 0 while the page list is empty.
         /// </summary>
-        internal int Page { get => toolStripComboBox1.Items.Count > 0 ? toolStripComboBox1.SelectedIndex : 0; }
+        internal int Page { get => pageComboBox.Items.Count > 0 ? pageComboBox.SelectedIndex : 0; }
         /// <summary>
         /// Position of the first item on the current page. For example, page index 2 with PageSize
         /// 100 gives 200.
@@ -42,102 +42,102 @@ namespace IxviNo {
             // Clears whatever the ToolStrip held, so the strip must be dedicated to this pager.
             toolStrip.Items.Clear();
 
-            this.toolStripButton1 = new ToolStripButton();
-            this.toolStripButton2 = new ToolStripButton();
-            this.toolStripButton3 = new ToolStripButton();
-            this.toolStripButton4 = new ToolStripButton();
-            this.toolStripComboBox1 = new ToolStripComboBox();
-            this.toolStripComboBox2 = new ToolStripComboBox();
-            this.toolStripLabel1 = new ToolStripLabel();
-            this.toolStripLabel2 = new ToolStripLabel();
-            this.toolStripLabel3 = new ToolStripLabel();
-            this.toolStripLabel4 = new ToolStripLabel();
+            this.firstPageButton = new ToolStripButton();
+            this.previousPageButton = new ToolStripButton();
+            this.nextPageButton = new ToolStripButton();
+            this.lastPageButton = new ToolStripButton();
+            this.pageComboBox = new ToolStripComboBox();
+            this.pageSizeComboBox = new ToolStripComboBox();
+            this.rangeLabel = new ToolStripLabel();
+            this.noteLabel = new ToolStripLabel();
+            this.pageSizeLabel = new ToolStripLabel();
+            this.recordsLabel = new ToolStripLabel();
 
-            this.toolStripButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton1.Name = "toolStripButton11";
-            this.toolStripButton1.Size = new System.Drawing.Size(52, 22);
-            this.toolStripButton1.Text = "首页";
-            this.toolStripButton1.Click += new EventHandler(toolStripButton1_Click);
+            this.firstPageButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.firstPageButton.Name = "firstPageButton";
+            this.firstPageButton.Size = new System.Drawing.Size(52, 22);
+            this.firstPageButton.Text = "首页";
+            this.firstPageButton.Click += new EventHandler(firstPageButton_Click);
             // 
-            // toolStripButton2
+            // previousPageButton
             // 
-            this.toolStripButton2.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton2.Name = "toolStripButton8";
-            this.toolStripButton2.Size = new System.Drawing.Size(64, 22);
-            this.toolStripButton2.Text = "上一页";
-            this.toolStripButton2.Click += new EventHandler(toolStripButton2_Click);
+            this.previousPageButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.previousPageButton.Name = "previousPageButton";
+            this.previousPageButton.Size = new System.Drawing.Size(64, 22);
+            this.previousPageButton.Text = "上一页";
+            this.previousPageButton.Click += new EventHandler(previousPageButton_Click);
             // 
-            // toolStripComboBox1
+            // pageComboBox
             // 
-            this.toolStripComboBox1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.toolStripComboBox1.Name = "toolStripComboBox1";
-            this.toolStripComboBox1.Size = new System.Drawing.Size(121, 25);
-            this.toolStripComboBox1.SelectedIndexChanged += new EventHandler(toolStripComboBox1_SelectedIndexChanged);
+            this.pageComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.pageComboBox.Name = "pageComboBox";
+            this.pageComboBox.Size = new System.Drawing.Size(121, 25);
+            this.pageComboBox.SelectedIndexChanged += new EventHandler(pageComboBox_SelectedIndexChanged);
             // 
-            // toolStripButton3
+            // nextPageButton
             // 
-            this.toolStripButton3.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton3.Name = "toolStripButton9";
-            this.toolStripButton3.Size = new System.Drawing.Size(64, 22);
-            this.toolStripButton3.Text = "下一页";
-            this.toolStripButton3.Click += new EventHandler(toolStripButton3_Click);
+            this.nextPageButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.nextPageButton.Name = "nextPageButton";
+            this.nextPageButton.Size = new System.Drawing.Size(64, 22);
+            this.nextPageButton.Text = "下一页";
+            this.nextPageButton.Click += new EventHandler(nextPageButton_Click);
             // 
-            // toolStripButton4
+            // lastPageButton
             // 
-            this.toolStripButton4.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton4.Name = "toolStripButton12";
-            this.toolStripButton4.Size = new System.Drawing.Size(52, 22);
-            this.toolStripButton4.Text = "尾页";
-            this.toolStripButton4.Click += new EventHandler(toolStripButton4_Click);
+            this.lastPageButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.lastPageButton.Name = "lastPageButton";
+            this.lastPageButton.Size = new System.Drawing.Size(52, 22);
+            this.lastPageButton.Text = "尾页";
+            this.lastPageButton.Click += new EventHandler(lastPageButton_Click);
             // 
-            // toolStripLabel1
+            // rangeLabel
             // 
-            this.toolStripLabel1.Name = "toolStripLabel1";
-            this.toolStripLabel1.Size = new System.Drawing.Size(63, 22);
-            this.toolStripLabel1.Text = "0-0/共0个";
+            this.rangeLabel.Name = "rangeLabel";
+            this.rangeLabel.Size = new System.Drawing.Size(63, 22);
+            this.rangeLabel.Text = "0-0/共0个";
             // 
-            // toolStripLabel2
+            // noteLabel
             // 
-            this.toolStripLabel2.Name = "toolStripLabel2";
-            this.toolStripLabel2.Size = new System.Drawing.Size(63, 22);
-            this.toolStripLabel2.Text = "";
+            this.noteLabel.Name = "noteLabel";
+            this.noteLabel.Size = new System.Drawing.Size(63, 22);
+            this.noteLabel.Text = "";
             // 
-            // toolStripLabel3
+            // pageSizeLabel
             // 
-            this.toolStripLabel3.Name = "toolStripLabel3";
-            this.toolStripLabel3.Size = new System.Drawing.Size(63, 22);
-            this.toolStripLabel3.Text = "每页显示";
-            // toolStripComboBox2
+            this.pageSizeLabel.Name = "pageSizeLabel";
+            this.pageSizeLabel.Size = new System.Drawing.Size(63, 22);
+            this.pageSizeLabel.Text = "每页显示";
+            // pageSizeComboBox
             // 
-            this.toolStripComboBox2.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.toolStripComboBox2.Name = "toolStripComboBox1";
-            this.toolStripComboBox2.Size = new System.Drawing.Size(121, 25);
-            this.toolStripComboBox2.Items.Add(50);
-            this.toolStripComboBox2.Items.Add(100);
-            this.toolStripComboBox2.Items.Add(150);
-            this.toolStripComboBox2.Items.Add(200);
-            this.toolStripComboBox2.SelectedIndexChanged += new EventHandler(toolStripComboBox2_SelectedIndexChanged);
+            this.pageSizeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.pageSizeComboBox.Name = "pageSizeComboBox";
+            this.pageSizeComboBox.Size = new System.Drawing.Size(121, 25);
+            this.pageSizeComboBox.Items.Add(50);
+            this.pageSizeComboBox.Items.Add(100);
+            this.pageSizeComboBox.Items.Add(150);
+            this.pageSizeComboBox.Items.Add(200);
+            this.pageSizeComboBox.SelectedIndexChanged += new EventHandler(pageSizeComboBox_SelectedIndexChanged);
             // Selecting here fires the handler, which sets PageSize to 100. View is still null at
             // this point, so the handler's null check keeps it from rendering.
-            this.toolStripComboBox2.SelectedIndex = 1;
+            this.pageSizeComboBox.SelectedIndex = 1;
             // 
-            // toolStripLabel4
+            // recordsLabel
             // 
-            this.toolStripLabel4.Name = "toolStripLabel4";
-            this.toolStripLabel4.Size = new System.Drawing.Size(63, 22);
-            this.toolStripLabel4.Text = "条记录";
+            this.recordsLabel.Name = "recordsLabel";
+            this.recordsLabel.Size = new System.Drawing.Size(63, 22);
+            this.recordsLabel.Text = "条记录";
 
             toolStrip.Items.AddRange(new ToolStripItem[] {
-                                                        this.toolStripButton1,
-                                                        this.toolStripButton2,
-                                                        this.toolStripComboBox1,
-                                                        this.toolStripButton3,
-                                                        this.toolStripButton4,
-                                                        this.toolStripLabel1,
-                                                        this.toolStripLabel2,
-                                                        this.toolStripLabel3,
-                                                        this.toolStripComboBox2,
-                                                        this.toolStripLabel4
+                                                        this.firstPageButton,
+                                                        this.previousPageButton,
+                                                        this.pageComboBox,
+                                                        this.nextPageButton,
+                                                        this.lastPageButton,
+                                                        this.rangeLabel,
+                                                        this.noteLabel,
+                                                        this.pageSizeLabel,
+                                                        this.pageSizeComboBox,
+                                                        this.recordsLabel
                                                     });
             // View is assigned only after the size combo is set up. Assigning it earlier would
             // make the size handler render during construction, which throws when datas is null.
@@ -171,30 +171,30 @@ namespace IxviNo {
             // clears the status label.
             ShowGui(false);
         }
-        private void toolStripComboBox1_SelectedIndexChanged(object sender, EventArgs e) {
+        private void pageComboBox_SelectedIndexChanged(object sender, EventArgs e) {
             // "无" tells ShowGui to leave the status label as it is.
             ShowGui(false, null, "无");
         }
-        private void toolStripComboBox2_SelectedIndexChanged(object sender, EventArgs e) {
+        private void pageSizeComboBox_SelectedIndexChanged(object sender, EventArgs e) {
             // Items were added as boxed ints, so the cast holds.
-            PageSize = (int)toolStripComboBox2.SelectedItem;
+            PageSize = (int)pageSizeComboBox.SelectedItem;
             // View is null only during construction; see the selection at the end of the size
             // setup. The page list is rebuilt for the new size, starting again at the first page.
             if (View != null) ShowGui(true, null, "无");
         }
-        private void toolStripButton1_Click(object sender, EventArgs e) {
-            if (toolStripComboBox1.Items.Count > 0) toolStripComboBox1.SelectedIndex = 0;
+        private void firstPageButton_Click(object sender, EventArgs e) {
+            if (pageComboBox.Items.Count > 0) pageComboBox.SelectedIndex = 0;
         }
-        private void toolStripButton2_Click(object sender, EventArgs e) {
+        private void previousPageButton_Click(object sender, EventArgs e) {
             // Steps back one page and stops at the first page.
-            if (toolStripComboBox1.Items.Count > 0) toolStripComboBox1.SelectedIndex = toolStripComboBox1.SelectedIndex - 1 > 0 ? toolStripComboBox1.SelectedIndex - 1 : 0;
+            if (pageComboBox.Items.Count > 0) pageComboBox.SelectedIndex = pageComboBox.SelectedIndex - 1 > 0 ? pageComboBox.SelectedIndex - 1 : 0;
         }
-        private void toolStripButton3_Click(object sender, EventArgs e) {
+        private void nextPageButton_Click(object sender, EventArgs e) {
             // Steps forward one page and stops at the last page.
-            if (toolStripComboBox1.Items.Count > 0) toolStripComboBox1.SelectedIndex = toolStripComboBox1.SelectedIndex + 1 < toolStripComboBox1.Items.Count ? toolStripComboBox1.SelectedIndex + 1 : toolStripComboBox1.Items.Count - 1;
+            if (pageComboBox.Items.Count > 0) pageComboBox.SelectedIndex = pageComboBox.SelectedIndex + 1 < pageComboBox.Items.Count ? pageComboBox.SelectedIndex + 1 : pageComboBox.Items.Count - 1;
         }
-        private void toolStripButton4_Click(object sender, EventArgs e) {
-            if (toolStripComboBox1.Items.Count > 0) toolStripComboBox1.SelectedIndex = toolStripComboBox1.Items.Count - 1;
+        private void lastPageButton_Click(object sender, EventArgs e) {
+            if (pageComboBox.Items.Count > 0) pageComboBox.SelectedIndex = pageComboBox.Items.Count - 1;
         }
 
         /// <summary>
@@ -203,9 +203,9 @@ namespace IxviNo {
         /// it is read unchecked.
         /// </summary>
         internal void ShowGui(bool init, Action<DataGridViewRow, T> action = null, string note = null) {
-            if (note != "无") toolStripLabel2.Text = note;
+            if (note != "无") noteLabel.Text = note;
             if (init) {
-                toolStripComboBox1.Items.Clear();
+                pageComboBox.Items.Clear();
                 if (Datas == null) {
                     return;
                 }
@@ -213,15 +213,15 @@ namespace IxviNo {
                 // at 100 per page gives 3 pages, and an empty list gives none.
                 int pageCount = (int)Math.Ceiling((decimal)Datas.Count / PageSize);
                 for (int i = 0; i < pageCount; i++) {
-                    toolStripComboBox1.Items.Add(string.Format("第{0}页", i + 1));
+                    pageComboBox.Items.Add(string.Format("第{0}页", i + 1));
                 }
-                if (toolStripComboBox1.Items.Count > 0) {
+                if (pageComboBox.Items.Count > 0) {
                     // This fires the page handler, which already renders page 0 without the
                     // action. The code below then renders it again with the action.
-                    toolStripComboBox1.SelectedIndex = 0;
+                    pageComboBox.SelectedIndex = 0;
                 }
             }
-            toolStripLabel1.Text = "0-0/0";
+            rangeLabel.Text = "0-0/0";
             View.Rows.Clear();
             // Items left from Index, capped at one page. With an empty list this is 0 and GetRange
             // returns nothing.
@@ -232,7 +232,7 @@ namespace IxviNo {
             List<T> viewDatas = Datas.GetRange(Index, surplus);
             // Example: Index 200, 50 rows shown and 250 in total gives "201-250/共 250 个". An empty
             // page shows 0 as its start.
-            toolStripLabel1.Text = string.Format("{0}-{1}/共 {2} 个", viewDatas.Count > 0 ? Index + 1 : 0, Index + viewDatas.Count, Datas.Count);
+            rangeLabel.Text = string.Format("{0}-{1}/共 {2} 个", viewDatas.Count > 0 ? Index + 1 : 0, Index + viewDatas.Count, Datas.Count);
             for (int i = 0; i < viewDatas.Count; i++) {
                 var row = new DataGridViewRow();
                 row.CreateCells(View);
