@@ -207,7 +207,7 @@ namespace DeviceSDK {
             Win32SDK.COMMTIMEOUTS ct;
             // A 1-byte read may wait 100 × 1 + timeout ms, so with the default 2000 ms ReadByte
             // gives up after about 2100 ms. A 1-byte write may take up to 100 × 1 + 100 = 200 ms.
-            ct.ReadTotalTimeoutConstant = (uint)m_nTimeout; //milliseconds
+            ct.ReadTotalTimeoutConstant = m_nTimeout; //milliseconds
             ct.ReadTotalTimeoutMultiplier = 100;
             ct.ReadIntervalTimeout = 100;
             ct.WriteTotalTimeoutMultiplier = 100;
@@ -267,7 +267,7 @@ namespace DeviceSDK {
 
             //if we received the data then process it
             if (bytes_read == 1) {
-                return (int)buffer[0];
+                return buffer[0];
             }
             else {
                 //no data received
